@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Data.SqlClient;
 using System.Data;
-using IXROTIX_LoggingComponent;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using System.Web.Configuration;
 using System.Web;
