@@ -539,9 +539,7 @@ namespace DorraTia
             }
             else
             {
-                // Returns true even when the insert failed; the failure is visible only through
-                // ErrorMessage and the error log.
-                return true;
+                return false;
             }
         }
 

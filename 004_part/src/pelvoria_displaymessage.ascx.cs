@@ -20,6 +20,7 @@ public partial class PELVORIA_DisplayMessage : System.Web.UI.UserControl
 
     string strMessage;
     string strConfirmButtonID;
+    PELVORIA_Common objCommon;
 
     public string Message
     {

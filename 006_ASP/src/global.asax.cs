@@ -27,6 +27,7 @@ namespace ASP
             Session["SecurityLevel"] = "";
             Session["ExceptionDisplayFlag"] = "";
             Session["TrdReport"] = "";
+            Session["TempUnitF"] = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\Cypress_PELVORIA").GetValue("TemperatureUnit_F", "1").ToString();
         }
 
         private void Session_End(object sender, System.EventArgs e)

@@ -2386,6 +2386,7 @@ namespace PelvoriaBACnetServerClasses
                     if (m_IsAduraPresent)
                     {
                         CBACnetObjectPropertyValues AduraPropertyValues = new CBACnetObjectPropertyValues();
+                        keyString = string.Empty;
                         for (int index = 0; index < virtualAduraDeviceList.Count; index++)
                         {
                             if (keyString.Length == 0)
