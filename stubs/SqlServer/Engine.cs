@@ -610,6 +610,7 @@ namespace SqlServerStandIn
             }
             var tr = new Tr(this, c);
             var f = t.Where(x => !x.Is("CLUSTERED") && !x.Is("NONCLUSTERED")).ToList();
+            if (t[0].Is("DROP") && t[1].Is("INDEX")) f = f.TakeWhile(x => !x.Is("ON")).ToList(); // DROP INDEX name ON table
             string sql = create && t[1].Is("TABLE") ? tr.CreateTable(f) : tr.Sql(f, 0, f.Count);
             E.Run(sql, tr.P);
             E.LoadCatalog();
