@@ -742,8 +742,13 @@ using DorraTia;
                         objBusinessLayer.DeltaSetpointFlag = true;
 
 
+                    // The limits are in °F, as btnUpdate_Click checks them: convert what a °C session typed.
+                    string strSetPointTemp = PELVORIA_DB_GROUP_SetPointTemp_TextBox.Text;
+                    if (Session["TempUnitF"].ToString() == "0")
+                        strSetPointTemp = (((int)Math.Round(int.Parse(strSetPointTemp) * 1.8)) + (rbtnDeltaOption_DB_PELVORIA.Checked ? 0 : 32)).ToString();
+
                     //check pelvoria limits
-                    if (objBusinessLayer.ValidatePELVORIAToFixLimits(PELVORIA_DB_GROUP_SetPointTemp_TextBox.Text, out strErrorDescription, rbtnDeltaOption_DB_PELVORIA.Checked) == false)
+                    if (objBusinessLayer.ValidatePELVORIAToFixLimits(strSetPointTemp, out strErrorDescription, rbtnDeltaOption_DB_PELVORIA.Checked) == false)
                     {
                         objPELVORIA_DisplayMessage.Message = "Failed to update. " + strErrorDescription;
                         objPELVORIA_DisplayMessage.DisplayError();
@@ -752,7 +757,7 @@ using DorraTia;
                     }
 
                     //Set Cool/Heat Above Below Values
-                    if (objBusinessLayer.ValidateDBSetpointToLimits(intGroupValue, 0, int.Parse(PELVORIA_DB_GROUP_Heat_Below_TextBox.Text), int.Parse(PELVORIA_DB_GROUP_Cool_Above_TextBox.Text), out intHeatBelowValue, out intCoolAboveValue, out strErrorDescription) == true && objBusinessLayer.ValidateSetTemp(PELVORIA_DB_GROUP_SetPointTemp_TextBox.Text, intGroupValue, strGroupType, strSetPoint, out strErrorDescription) == true)
+                    if (objBusinessLayer.ValidateDBSetpointToLimits(intGroupValue, 0, int.Parse(PELVORIA_DB_GROUP_Heat_Below_TextBox.Text), int.Parse(PELVORIA_DB_GROUP_Cool_Above_TextBox.Text), out intHeatBelowValue, out intCoolAboveValue, out strErrorDescription) == true && objBusinessLayer.ValidateSetTemp(strSetPointTemp, intGroupValue, strGroupType, strSetPoint, out strErrorDescription) == true)
                     {
                         //Update Setpoint or op mode of node/group
                         UpdateChangeSetPoint();
@@ -842,8 +847,12 @@ using DorraTia;
             imgUp2_Image.Visible = false;
             imgDn2_Image.Visible = false;
 
+            // Kept while the admin's confirm is pending, as Page_PreRender keeps them: Confirm posts them back.
+            if (objPELVORIA_DisplayMessage.ConfirmButtonID == "")
+            {
             DB_ONLY_COOL_ABOVE_TextBox.Text = "";
             DB_ONLY_HEAT_BELOW_TextBox.Text = "";
+            }
 
             //Group type selected is Pelvoria or Db...Show appropriate UI
 

@@ -27,7 +27,8 @@ namespace ASP
             Session["SecurityLevel"] = "";
             Session["ExceptionDisplayFlag"] = "";
             Session["TrdReport"] = "";
-            Session["TempUnitF"] = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\Cypress_PELVORIA").GetValue("TemperatureUnit_F", "1").ToString();
+            using (Microsoft.Win32.RegistryKey zRegistry_Key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\Cypress_PELVORIA"))
+                Session["TempUnitF"] = zRegistry_Key.GetValue("TemperatureUnit_F", "1").ToString();
         }
 
         private void Session_End(object sender, System.EventArgs e)

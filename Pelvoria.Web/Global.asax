@@ -1,0 +1,1 @@
+<%@ Application ClassName="PelvoriaApplication" Inherits="ASP.global_asax" %>
