@@ -11,7 +11,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
     public static class DatabaseFactory
     {
         /// <summary>The database of the default connection: the connection string named by
-        /// dataConfiguration's defaultDatabase, else the first one in the config file.</summary>
+        /// dataConfiguration's defaultDatabase, else the last one in the config file (Mono's machine.config adds LocalSqlServer first).</summary>
         public static Database CreateDatabase()
         {
             var section = ConfigurationManager.GetSection("dataConfiguration") as DatabaseSettings;

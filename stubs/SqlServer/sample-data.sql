@@ -12,6 +12,13 @@ INSERT INTO PELVORIA_Nodes (ID, NetworkID, NodeName, Model, Location, Rev, BACne
     (301, 1, N'Lobby east', N'WT-100', N'Lobby', N'2.0', 1301, 0, 0),
     (302, 1, N'Lobby west', N'WT-200', N'Lobby', N'2.0', 1302, 0, 1)
 
+-- Office 102 reads 1 °F high: the BCD service sends it an ambient offset.
+UPDATE PELVORIA_Nodes SET AmbOffset = -1 WHERE ID = 102
+
+-- The firmware versions of the nodes and repeaters, and from which they run time-of-day profiles.
+INSERT INTO PELVORIA_sysConfig (ConfigName, ConfigValue) VALUES
+    (N'NodeVersion', N'21'), (N'RepeaterVersion', N'20'), (N'NodeToDVersion', N'20'), (N'RepeaterToDVersion', N'20')
+
 INSERT INTO PELVORIA_NodeGroupSetPoint (NodeGroupID, NodeGroupName, SetPointLowLimit, SetPointHighLimit, IsToDEnabled) VALUES
     (1, N'North wing', 60, 80, 0),
     (2, N'Labs', 62, 78, 1),
