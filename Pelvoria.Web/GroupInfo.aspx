@@ -11,7 +11,7 @@
             <td valign="top">
                 <asp:Panel ID="panelTreeview" runat="server" Visible="false">
                     <asp:Label ID="lblGroupStructure" runat="server" Text="Group Structure" Font-Bold="true" Visible="false" />
-                    <asp:TreeView ID="TreeView1" runat="server" Visible="false" OnSelectedNodeChanged="TreeView1_SelectedNodeChanged" />
+                    <asp:TreeView ID="TreeView1" runat="server" Visible="false" NodeStyle-Font-Names="Verdana" NodeStyle-Font-Size="8pt" NodeStyle-ForeColor="Black" OnSelectedNodeChanged="TreeView1_SelectedNodeChanged" />
                 </asp:Panel>
             </td>
             <td valign="top">

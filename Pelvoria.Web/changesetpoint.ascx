@@ -14,7 +14,7 @@
             </td></tr>
             <tr><td><asp:Label ID="lblSetPointTemp" runat="server" Text="Setpoint Temperature (°F)" /></td><td><asp:TextBox ID="txtSetPointTemp" runat="server" Width="50px" /></td></tr>
             <tr><td colspan="2">
-                <asp:Button ID="btnUpdate" runat="server" Text="Update" OnClick="btnUpdate_Click" />
+                <asp:Button ID="btnUpdate" runat="server" EnableViewState="false" Text="Update" OnClick="btnUpdate_Click" />
                 <asp:Button ID="btnCancel" runat="server" Text="Cancel" OnClick="btnCancel_Click" />
             </td></tr>
         </table>
@@ -33,7 +33,7 @@
                 <td><asp:TextBox ID="DB_ONLY_HEAT_BELOW_TextBox" runat="server" Width="50px" />
                     <asp:Image ID="imgUp2_Image" runat="server" ImageUrl="~/images/up.gif" AlternateText="Up" Width="15px" Height="10px" />
                     <asp:Image ID="imgDn2_Image" runat="server" ImageUrl="~/images/down.gif" AlternateText="Down" Width="15px" Height="10px" /></td></tr>
-            <tr><td colspan="2"><asp:Button ID="Button1" runat="server" Text="Update" OnClick="btnUpdate_DB_ONLY_Click" /></td></tr>
+            <tr><td colspan="2"><asp:Button ID="Button1" runat="server" EnableViewState="false" Text="Update" OnClick="btnUpdate_DB_ONLY_Click" /></td></tr>
         </table>
         <cc1:NumericUpDownExtender ID="DB_ONLY_UPDN1_NumericUpDownExtender" runat="server" TargetControlID="DB_ONLY_COOL_ABOVE_TextBox"
             TargetButtonUpID="imgUp1_Image" TargetButtonDownID="imgDn1_Image" Minimum="0" Maximum="99" Step="1" />
@@ -51,7 +51,7 @@
             <tr><td>Group Name (deadband nodes)</td><td><asp:Label ID="DB_PELVORIA_Group2_Value_Label" runat="server" /></td></tr>
             <tr><td><asp:Label ID="PELVORIA_DB_GROUP_CoolAbove_Label" runat="server" Text="Cool Above (°F)" /></td><td><asp:TextBox ID="PELVORIA_DB_GROUP_Cool_Above_TextBox" runat="server" Width="50px" /></td></tr>
             <tr><td><asp:Label ID="PELVORIA_DB_GROUP_HeatBelow_Label" runat="server" Text="Heat Below (°F)" /></td><td><asp:TextBox ID="PELVORIA_DB_GROUP_Heat_Below_TextBox" runat="server" Width="50px" /></td></tr>
-            <tr><td colspan="2"><asp:Button ID="Button7" runat="server" Text="Update" OnClick="btnUpdate_DB_PELVORIA_Click" /></td></tr>
+            <tr><td colspan="2"><asp:Button ID="Button7" runat="server" EnableViewState="false" Text="Update" OnClick="btnUpdate_DB_PELVORIA_Click" /></td></tr>
         </table>
     </asp:Panel>
     <asp:Button ID="Confirm_Button" runat="server" Text="Confirm" OnClick="btnConfirm_Click" style="display: none" />

@@ -468,6 +468,7 @@ using DorraTia;
                             { 
                                 DB_ONLY_HEAT_BELOW_TextBox.Text = intHeatBelowValue.ToString();
                                 DB_ONLY_COOL_ABOVE_TextBox.Text = intCoolAboveValue.ToString();
+                                objPELVORIA_DisplayMessage.ConfirmButtonID = "OK";
                             }
                         }
                         else if (Session["SecurityLevel"].ToString() == "9")
@@ -520,6 +521,7 @@ using DorraTia;
                             {
                                 DB_ONLY_HEAT_BELOW_TextBox.Text = intHeatBelowValue.ToString();
                                 DB_ONLY_COOL_ABOVE_TextBox.Text = intCoolAboveValue.ToString();
+                                objPELVORIA_DisplayMessage.ConfirmButtonID = "OK";
                             }
                         }
                         else if (Session["SecurityLevel"].ToString() == "9")
@@ -595,6 +597,7 @@ using DorraTia;
                             {
                                 DB_ONLY_HEAT_BELOW_TextBox.Text = intHeatBelowValue.ToString();
                                 DB_ONLY_COOL_ABOVE_TextBox.Text = intCoolAboveValue.ToString();
+                                objPELVORIA_DisplayMessage.ConfirmButtonID = "OK";
                             }
                         }
                         else if (Session["SecurityLevel"].ToString() == "9")
@@ -631,6 +634,7 @@ using DorraTia;
                             {
                                 DB_ONLY_HEAT_BELOW_TextBox.Text = intHeatBelowValue.ToString();
                                 DB_ONLY_COOL_ABOVE_TextBox.Text = intCoolAboveValue.ToString();
+                                objPELVORIA_DisplayMessage.ConfirmButtonID = "OK";
                             }
                         }
                         else if (Session["SecurityLevel"].ToString() == "9")
@@ -1094,6 +1098,8 @@ using DorraTia;
                    if (nodeDetail == "PELVORIA")
                     {                    
                         //Update PELVORIA node
+                        if (rbtnDeltaOption.Checked == true)
+                            objBusinessLayer.DeltaSetpointFlag = true;
                         strSetPointTemp = txtSetPointTemp.Text;
 
                         if (Session["TempUnitF"].ToString() == "0" && rbtnDeltaOption.Checked == false)

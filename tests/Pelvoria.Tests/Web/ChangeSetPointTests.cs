@@ -186,13 +186,17 @@ namespace Pelvoria.Tests.Web
         }
 
         [Fact]
-        public void OutsideTheGroupLimitsAnOperatorIsRefusedAndAnAdminConfirms()
+        public void OutsideTheGroupLimitsAnOperatorIsRefusedWithTheNearestValuesAndAnAdminConfirms()
         {
             Open("2", "CSP Plain A");
             Click("btnUpdate", "txtSetPointTemp", "82");
             Assert.Equal("Failed to update.Setpoint 82°F is outside the group setpoint limits (60°F - 80°F).", Label("objPELVORIA_DisplayMessage_lblMessage"));
+            Open("2", "CSP DB node");
+            Click("Button1", "DB_ONLY_COOL_ABOVE_TextBox", "84", "DB_ONLY_HEAT_BELOW_TextBox", "60");
+            Assert.Equal("80/62", Box("DB_ONLY_COOL_ABOVE_TextBox") + "/" + Box("DB_ONLY_HEAT_BELOW_TextBox"));
             Open("9", "CSP Plain A");
-            Click("btnUpdate", "txtSetPointTemp", "82");
+            b.Post("__EVENTTARGET", C + "rbtnDeltaOption", C + "SetPointOption", "rbtnDeltaOption");
+            Click("btnUpdate", "txtSetPointTemp", "10");
             Assert.Contains("if (confirm('Setpoint 82°F is outside the group setpoint limits (60°F - 80°F).')) document.getElementById('ctl00_ContentPlaceHolder1_ChangeSetPoint1_Confirm_Button').click();", b.Html);
             Assert.Equal("", Queued(9701));
             Click("Confirm_Button");

@@ -94,6 +94,9 @@ namespace Pelvoria.Tests.Web
                 b.Click("Web group");
                 // Only an administrator may update a whole group.
                 Assert.Equal(level == "2", Browser.Attr(b.Tag("ctl00_ContentPlaceHolder1_ChangeSetPoint1_btnUpdate"), "disabled") != null);
+                // ...while anyone may update a node, also right after looking at a group.
+                b.Click("Web node");
+                Assert.Null(Browser.Attr(b.Tag("ctl00_ContentPlaceHolder1_ChangeSetPoint1_btnUpdate"), "disabled"));
             }
         }
     }
