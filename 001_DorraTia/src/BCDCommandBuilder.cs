@@ -490,9 +490,8 @@ namespace DorraTia
                 objBwdChannelData.Param4 = short.Parse(dtCurrentDateTime.ToString("dd"), NumberStyles.HexNumber);
                 objBwdChannelData.Param5 = short.Parse(dtCurrentDateTime.ToString("MM"), NumberStyles.HexNumber);
                 objBwdChannelData.Param6 = intTwoDigitYear;
-                // DayOfWeek.ToString() is a name such as "Monday". The string overload of
-                // ParseInt16 returns 0 when it cannot parse, so Param7 is 0 here.
-                objBwdChannelData.Param7 = ParseInt16(dtCurrentDateTime.DayOfWeek.ToString());
+                // The day of week as its number, Sunday 0 to Saturday 6.
+                objBwdChannelData.Param7 = ParseInt16(dtCurrentDateTime.DayOfWeek.ToString("d"));
 
                 objCommon.DebugLog("Calling UpdateTimeSync");
                 UpdateTimeSync(objBwdChannelData, false);
@@ -758,6 +757,8 @@ namespace DorraTia
 
             intparam1Reference = ParseInt16(SetpointLowLimit);// Setpoint lower limit
             intparam2Reference = ParseInt16(SetPointHighLimit);// Setpoint higher limit
+            DBintparam1 = intparam1Reference;// deadband group members get the same limits
+            DBintparam2 = intparam2Reference;
 
             return SendBCDCommand(NodeID, NodeGroupID, constSettempLimits);
         }

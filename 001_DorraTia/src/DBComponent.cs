@@ -286,9 +286,8 @@ namespace DorraTia
 
             // The row count is ignored; success is decided only by @p_ErrorMsg being empty.
             executeNonQuery(db, dbCommand);
-            // Parsed before the error check, so a NULL BCDID throws even when the procedure
-            // reported an error message.
-            int16BCDID = Int16.Parse(dbCommand.Parameters["@BCDID"].Value.ToString());
+            // A NULL BCDID, as left by a failed insert, gives 0.
+            Int16.TryParse(dbCommand.Parameters["@BCDID"].Value.ToString(), out int16BCDID);
             // A NULL error output also reads as an empty string and counts as success.
             if (dbCommand.Parameters["@p_ErrorMsg"].Value.ToString() == "")
                 return true;

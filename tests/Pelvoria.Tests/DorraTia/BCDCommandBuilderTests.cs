@@ -3,6 +3,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Reflection;
 using DorraTia;
 using Xunit;
 using static Pelvoria.Tests.DorraTia.DorraTiaRows;
@@ -84,6 +85,10 @@ namespace Pelvoria.Tests.DorraTia
             Assert.True(new BCDCommandBuilder().ChangeSetPointLimit(0, Group, 62, 78, 2, 3));
             Assert.Equal(new[] { 9, 2, 3 }, Values(For(DeadbandNode), "Command", "Param1", "Param2"));
             Assert.Equal(new[] { 9, 62, 78 }, Values(For(PlainNode), "Command", "Param1", "Param2"));
+            Reset();
+            Assert.True(builder.ChangeSetPointLimit(0, Group, 60, 80));
+            Assert.Equal(new[] { 60, 80 }, Values(For(DeadbandNode), "Param1", "Param2"));
+            Assert.Equal(new[] { 60, 80 }, Values(For(PlainNode), "Param1", "Param2"));
         }
 
         [Fact]
@@ -122,6 +127,8 @@ namespace Pelvoria.Tests.DorraTia
             Assert.True(builder.UpdateTimeSync(builder.GetNodeInfo(DeadbandNode), false));
             Assert.Equal(new[] { 6, 5, 10 }, Values(For(DeadbandNode), "Command", "Priority", "HopCntAndMsgType"));
             Assert.False(db.CheckAndUpdateTimeSyncConfig(0));
+            typeof(BCDCommandBuilder).GetMethod("CreateTimeSyncPacket", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(builder, null);
+            Assert.Equal(new[] { 6, (int)DateTime.Now.DayOfWeek }, Values(Queued()[1], "Command", "Param7"));
         }
 
         [Fact]
