@@ -99,6 +99,7 @@ using DorraTia;
                             UpdateUI("PELVORIA", "");
                         }
 
+                        intGroupValue = int.Parse(((HiddenField)Parent.FindControl("hdnGroupValue")).Value);
                         if (objPELVORIA_DisplayMessage.ConfirmButtonID == "")
                         {
                             lblGroupName.Text = "Node Name";
@@ -111,7 +112,8 @@ using DorraTia;
                             string strSetPointDeltaValue = "";
                             //Get Setpoint,Current zone temperature from BCD and save value in text box for updation
                             objBusinessLayer.GetNodeCurrentTemp(intObjectID, "", out strSetPoint, out strCurrentTemp, out strSetPointDeltaValue);
-                            if (Session["TempUnitF"].ToString() == "0")
+                            // A node without a reading has no value to convert: N/A is shown as it is.
+                            if (Session["TempUnitF"].ToString() == "0" && strSetPointDeltaValue != "N/A")
                             {
                                 float fltCurrentTemp = float.Parse(strCurrentTemp);
                                 lblSetPoint.Text = Math.Round((int.Parse(strSetPoint) - 32) / 1.8).ToString();
@@ -490,15 +492,12 @@ using DorraTia;
                     {
                         if (Session["SecurityLevel"].ToString() != "9")
                         {
-                            if (intCoolAboveValue != 0 || intHeatBelowValue != 0)
-                            { 
-                                if (objBusinessLayer.ValidateDBSetPointLimits(intGroupValue, int.Parse(DB_ONLY_COOL_ABOVE_TextBox.Text), int.Parse(DB_ONLY_HEAT_BELOW_TextBox.Text), out strErrorDescription) == false)
-                                {
-                                    objPELVORIA_DisplayMessage.Message = "Failed to update. " + strErrorDescription;
-                                    objPELVORIA_DisplayMessage.DisplayError();
-                                    objPELVORIA_DisplayMessage.Visible = true;
-                                    return;
-                                }
+                            if (objBusinessLayer.ValidateDBSetPointLimits(intGroupValue, int.Parse(DB_ONLY_COOL_ABOVE_TextBox.Text), int.Parse(DB_ONLY_HEAT_BELOW_TextBox.Text), out strErrorDescription) == false)
+                            {
+                                objPELVORIA_DisplayMessage.Message = "Failed to update. " + strErrorDescription;
+                                objPELVORIA_DisplayMessage.DisplayError();
+                                objPELVORIA_DisplayMessage.Visible = true;
+                                return;
                             }
                         }
                         decimal decCoolAbove;
@@ -769,8 +768,11 @@ using DorraTia;
                     }
                     else if (Session["SecurityLevel"].ToString() == "2")
                     {
-                        PELVORIA_DB_GROUP_Heat_Below_TextBox.Text = intHeatBelowValue.ToString();
-                        PELVORIA_DB_GROUP_Cool_Above_TextBox.Text = intCoolAboveValue.ToString();
+                        if (intCoolAboveValue != 0 || intHeatBelowValue != 0)
+                        {
+                            PELVORIA_DB_GROUP_Heat_Below_TextBox.Text = intHeatBelowValue.ToString();
+                            PELVORIA_DB_GROUP_Cool_Above_TextBox.Text = intCoolAboveValue.ToString();
+                        }
                     }
                     else if (Session["SecurityLevel"].ToString() == "9")
                     {
@@ -1019,6 +1021,7 @@ using DorraTia;
                         deltaValueFarFinal = (decimal)(short.Parse(CoolAboveTemp) - short.Parse(HeatBelowTemp));
                         tempDeltaValue = (int)Math.Truncate(deltaValueFarFinal);
                         strGroupType = "NODE";
+                        bool blnFailed = false;
 
                         foreach (DataRow objDataRow in objGroupData.Tables[0].Rows)
                         {
@@ -1059,7 +1062,10 @@ using DorraTia;
                                         strSetPointTemp = ((int)Math.Round(int.Parse(PELVORIA_DB_GROUP_SetPointTemp_TextBox.Text) * 1.8)).ToString();                                
                                 blnStatus = objBusinessLayer.UpdateSetPoint(intObjectID, strGroupType, strSetPointTemp, Session["UserID"].ToString(), 0);                               
                             }
+                            blnFailed = blnFailed || !blnStatus;
                         }
+                        // Queued only when every node's update was queued.
+                        blnStatus = blnStatus && !blnFailed;
                 }
                 else if (nodeDetail == "PELVORIA")
                 {

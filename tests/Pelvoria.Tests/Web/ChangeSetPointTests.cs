@@ -130,6 +130,10 @@ namespace Pelvoria.Tests.Web
                 b.Post("__EVENTTARGET", C + "rbtnDeltaOption", C + "SetPointOption", "rbtnDeltaOption");
                 Click("btnUpdate", "txtSetPointTemp", "2");
                 Assert.Equal("76/96/csp9", Queued(9701));
+                // A node without a reading shows N/A, as in °F.
+                Browser.Sql("DELETE FROM PELVORIA_FwdChannelData WHERE OrginatorID = 9702");
+                Open("9", "CSP Plain B");
+                Assert.Equal("N/A", Label("lblSetPoint"));
             });
         }
 
@@ -160,6 +164,11 @@ namespace Pelvoria.Tests.Web
             Click("Button7", "PELVORIA_DB_GROUP_SetPointTemp_TextBox", "71", "PELVORIA_DB_GROUP_Cool_Above_TextBox", "76", "PELVORIA_DB_GROUP_Heat_Below_TextBox", "70");
             Assert.Equal("71/96/csp9", Queued(9705));
             Assert.Equal("73/102/csp9", Queued(9704));
+            // Without a route the deadband node's update fails; the plain node's success after it
+            // does not hide that.
+            Browser.Sql("UPDATE PELVORIA_FwdChannelData SET ProcessStatusID = 2400 WHERE OrginatorID = 9704");
+            Click("Button7", "PELVORIA_DB_GROUP_SetPointTemp_TextBox", "71", "PELVORIA_DB_GROUP_Cool_Above_TextBox", "76", "PELVORIA_DB_GROUP_Heat_Below_TextBox", "70");
+            Assert.Equal("Failed to Update.Invalid Setpoint Value.", Label("objPELVORIA_DisplayMessage_lblMessage"));
         }
 
         [Fact]
