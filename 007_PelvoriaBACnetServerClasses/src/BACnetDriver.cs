@@ -354,8 +354,8 @@ namespace PelvoriaBACnetServerClasses
         /// <summary>
         /// Reads every object setting from the Xml profile, falling back to the default for each
         /// missing key, and then writes the values back. After the first run the file lists every
-        /// key explicitly. Any exception is logged and configFlag is still set, so a failure is
-        /// never retried and fields not yet read keep their language defaults.
+        /// key explicitly. Any exception is logged and leaves configFlag clear, so the next start
+        /// step reads the file again.
         /// </summary>
         private void SetConfigFile()
         {
@@ -555,7 +555,7 @@ namespace PelvoriaBACnetServerClasses
                     noticationClassPriority = propertyList.GetValue("Notification Class", "Priority", 192);
 
                     // Runs a database query while the configuration is read. A failure here lands
-                    // in the catch below, which leaves the lighting settings unread.
+                    // in the catch below, which leaves the lighting settings unread until the retry.
                     m_IsAduraPresent = IsAduraPresense();
                     if (m_IsAduraPresent)
                     {
@@ -860,13 +860,12 @@ namespace PelvoriaBACnetServerClasses
                         propertyList.SetValue("LightStatus Object", "Low Limit Enable", lightStatusLoLimitEnable);
                     }
 
+                    configFlag = true;
                 }
                 catch (Exception ex)
                 {
                     logger.Error("Failed to set values to config file: " + ex.Message);
                 }
-
-                configFlag = true;
             }
 
         }
@@ -1276,7 +1275,8 @@ namespace PelvoriaBACnetServerClasses
         /// <summary>
         /// Returns false when the Adura_Lighting table is absent, which the query reports as 0.
         /// Otherwise it returns true. As a side effect it sets the ID offset to 2200000 when the
-        /// highest PELVORIA_Nodes BACnetObjectID is below 2180000; otherwise the offset stays 0.
+        /// highest PELVORIA_Nodes BACnetObjectID is below 2180000, or there is none; otherwise the
+        /// offset stays 0.
         /// </summary>
         private Boolean IsAduraPresense() {
             Boolean flag = false;
@@ -1291,13 +1291,13 @@ namespace PelvoriaBACnetServerClasses
 	                                                        "select MAX(BACnetObjectID) from PELVORIA_Nodes");
 	        sr.Read();
             // if adura table does not exist
-	        if(int.Parse(sr[0].ToString()) == 0){
+	        if(!sr.IsDBNull(0) && int.Parse(sr[0].ToString()) == 0){
 		        flag = false;
 	        }
             else
             {
                 //compaitable for older pelvoria and adura database
-                if(int.Parse(sr[0].ToString()) < 2180000)
+                if(sr.IsDBNull(0) || int.Parse(sr[0].ToString()) < 2180000)
                 {
                     m_MAX_WPTBACnetObjectIDGap = 2200000;
                 }
@@ -2005,9 +2005,9 @@ namespace PelvoriaBACnetServerClasses
         {
             logger.Debug("Loading virtual devices from database");
 
+            DatabaseHelper databaseHelper = new DatabaseHelper();
             try
             {
-                DatabaseHelper databaseHelper = new DatabaseHelper();
                 // A NULL IsDeadband is treated as 0, so column 8 always parses as a Boolean.
                 SqlDataReader sr = databaseHelper.GetRecordset("select a.BACnetObjectId, a.NodeName, a.Model, a.Location, a.Rev, a.ID, a.NetworkId, a.DefectiveNodeFlag, ISNULL(a.IsDeadband, 0) from PELVORIA_Nodes a");
                 Int32 deviceID;
@@ -2060,6 +2060,7 @@ namespace PelvoriaBACnetServerClasses
             catch (Exception e)
             {
                 logger.Error("Failed to load virtual devices " + e.Message);
+                databaseHelper.Disconnect();
             }
 
             return -1;
@@ -2072,9 +2073,9 @@ namespace PelvoriaBACnetServerClasses
         {
             logger.Debug("Loading virtual Adura devices from database");
 
+            DatabaseHelper databaseHelper = new DatabaseHelper();
             try
             {
-                DatabaseHelper databaseHelper = new DatabaseHelper();
 
                 Int32 deviceID = -1;
                 SqlDataReader sr = databaseHelper.GetRecordset("select b.ID + " + m_MAX_WPTBACnetObjectIDGap + " as BACnetObjectId, b.SensorName, b.Status from Adura_Lighting b");
@@ -2120,6 +2121,7 @@ namespace PelvoriaBACnetServerClasses
             catch (Exception e)
             {
                 logger.Error("Failed to load virtual devices " + e.Message);
+                databaseHelper.Disconnect();
             }
 
             return -1;
@@ -2139,9 +2141,9 @@ namespace PelvoriaBACnetServerClasses
                 }
             }
 
+            DatabaseHelper databaseHelper = new DatabaseHelper();
             try
             {
-                DatabaseHelper databaseHelper = new DatabaseHelper();
                 virtualDeviceList = new List<int>();
                 SqlDataReader sr = databaseHelper.GetRecordset("select a.BACnetObjectId, b.BACnetStatusFlag, \r\n" +
                                                     "case when a.IsDeadband = 1 Then NULL\r\n" +
@@ -2209,6 +2211,7 @@ namespace PelvoriaBACnetServerClasses
             catch (Exception e)
             {
                 logger.Error("Failed to load virtual device present values " + e.Message);
+                databaseHelper.Disconnect();
             }
 
             return -1;
@@ -2228,9 +2231,9 @@ namespace PelvoriaBACnetServerClasses
                 }
             }
 
+            DatabaseHelper databaseHelper = new DatabaseHelper();
             try
             {
-                DatabaseHelper databaseHelper = new DatabaseHelper();
                 virtualAduraDeviceList = new List<int>();
                 // query for updated values
                 SqlDataReader sr = databaseHelper.GetRecordset("select b.ID + " + m_MAX_WPTBACnetObjectIDGap + " as BACnetObjectID, b.KW, b.mAmps, b.RelayState, b.Status from Adura_Lighting b");
@@ -2263,6 +2266,7 @@ namespace PelvoriaBACnetServerClasses
             catch (Exception e)
             {
                 logger.Error("Failed to load virtual device present values " + e.Message);
+                databaseHelper.Disconnect();
             }
 
             return -1;
@@ -2443,6 +2447,8 @@ namespace PelvoriaBACnetServerClasses
             catch (Exception e)
             {
                 logger.Error("Failed to get database updates " + e.Message);
+                // Closes the reader left open on the shared connection; the next poll reconnects.
+                database.Disconnect();
             }
         }
 

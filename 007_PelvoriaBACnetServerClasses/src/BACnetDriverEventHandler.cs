@@ -168,17 +168,17 @@ namespace PelvoriaBACnetServerClasses
 
         /// <summary>
         /// Turns controller writes into new rows in PELVORIA_NodeCurrentSetpoint. Cooling and heating
-        /// limits arrive as separate writes, so each is held per device until its counterpart
-        /// comes.
+        /// limits arrive as separate writes, so each is held per device and occupancy state until
+        /// its counterpart comes.
         /// </summary>
         public class InternalObjectMessage : CInternalObjectMessageFactory
         {
             /// <summary>
-            /// Keyed by BACnet device instance. The value is the limit from the last write that has
-            /// not yet been paired with the opposite limit.
+            /// Keyed by BACnet device instance and occupancy state, e.g. "9102/2". The value is the
+            /// limit from the last write that has not yet been paired with the opposite limit.
             /// </summary>
-            Dictionary<int, int> LastCoolAboveMatching = new Dictionary<int, int>();
-            Dictionary<int, int> LastHeatBelowMatching = new Dictionary<int, int>();
+            Dictionary<string, int> LastCoolAboveMatching = new Dictionary<string, int>();
+            Dictionary<string, int> LastHeatBelowMatching = new Dictionary<string, int>();
 
             /// <summary>
             /// Creating or deleting an object changes server state, so the next periodic save has
@@ -246,7 +246,11 @@ namespace PelvoriaBACnetServerClasses
                     default:
                         break;
                 }
+                // Limits wait for their pair per device and occupancy state.
+                string matchingKey = currentBACnetObjectID + "/" + occState;
 
+                try
+                {
                 // Looks up the node by the writing device's instance. No row leaves nodeID empty,
                 // and the error is logged further down.
                 dr = helper.GetRecordset("select ID, NetworkID, ISNULL(IsDeadband, 0) from PELVORIA_Nodes b where BACnetObjectID = " + currentBACnetObjectID);
@@ -293,21 +297,21 @@ namespace PelvoriaBACnetServerClasses
                             // 74.9 becomes 74.
                             upperSetpoint = (int)float.Parse(strValue);
 
-                            if (LastCoolAboveMatching.Count > 0 && LastCoolAboveMatching.ContainsKey(currentBACnetObjectID))
+                            if (LastCoolAboveMatching.Count > 0 && LastCoolAboveMatching.ContainsKey(matchingKey))
                             {
-                                LastCoolAboveMatching[currentBACnetObjectID] = upperSetpoint;
+                                LastCoolAboveMatching[matchingKey] = upperSetpoint;
                             }
                             else
                             {
-                                LastCoolAboveMatching.Add(currentBACnetObjectID, upperSetpoint);
+                                LastCoolAboveMatching.Add(matchingKey, upperSetpoint);
                             }
 
                             // If a heating limit is waiting for this device, pair with it and
                             // consume it, so the next cooling write starts a new pair.
-                            if (LastHeatBelowMatching.Count > 0 && LastHeatBelowMatching.ContainsKey(currentBACnetObjectID))
+                            if (LastHeatBelowMatching.Count > 0 && LastHeatBelowMatching.ContainsKey(matchingKey))
                             {
-                                lowerSetpoint = LastHeatBelowMatching[currentBACnetObjectID];
-                                LastHeatBelowMatching.Remove(currentBACnetObjectID);
+                                lowerSetpoint = LastHeatBelowMatching[matchingKey];
+                                LastHeatBelowMatching.Remove(matchingKey);
                             }
                             else
                             {
@@ -361,19 +365,19 @@ namespace PelvoriaBACnetServerClasses
                             // from the stored request.
                             lowerSetpoint = (int)float.Parse(strValue);
 
-                            if (LastHeatBelowMatching.Count > 0 && LastHeatBelowMatching.ContainsKey(currentBACnetObjectID))
+                            if (LastHeatBelowMatching.Count > 0 && LastHeatBelowMatching.ContainsKey(matchingKey))
                             {
-                                LastHeatBelowMatching[currentBACnetObjectID] = lowerSetpoint;
+                                LastHeatBelowMatching[matchingKey] = lowerSetpoint;
                             }
                             else
                             {
-                                LastHeatBelowMatching.Add(currentBACnetObjectID, lowerSetpoint);
+                                LastHeatBelowMatching.Add(matchingKey, lowerSetpoint);
                             }
 
-                            if (LastCoolAboveMatching.Count > 0 && LastCoolAboveMatching.ContainsKey(currentBACnetObjectID))
+                            if (LastCoolAboveMatching.Count > 0 && LastCoolAboveMatching.ContainsKey(matchingKey))
                             {
-                                upperSetpoint = LastCoolAboveMatching[currentBACnetObjectID];
-                                LastCoolAboveMatching.Remove(currentBACnetObjectID);
+                                upperSetpoint = LastCoolAboveMatching[matchingKey];
+                                LastCoolAboveMatching.Remove(matchingKey);
                             }
                             else
                             {
@@ -425,9 +429,11 @@ namespace PelvoriaBACnetServerClasses
                         helper.ExecuteQuery(strSQL);
                     }
                 }
-
-                helper.Disconnect();
-                
+                }
+                finally
+                {
+                    helper.Disconnect();
+                }
             }
 
             /// <summary>
@@ -443,6 +449,8 @@ namespace PelvoriaBACnetServerClasses
                 string nodeID = string.Empty;
                 string networkID = string.Empty;
 
+                try
+                {
                 dr = helper.GetRecordset("select ID, NetworkID from PELVORIA_Nodes b where BACnetObjectID = " + currentBACnetObjectID);
                 if (dr.Read())
                 {
@@ -467,7 +475,7 @@ namespace PelvoriaBACnetServerClasses
                     string strCurrOccState = string.Empty;
 
                     // If there is no StatusID 1210 row, the setpoint and deadband strings stay
-                    // empty, and strCurrOccState never equals occState.
+                    // empty and go in as NULL, and strCurrOccState never equals occState.
                     dr = helper.GetRecordset("select SetpointTemperature, DeadbandSpan, OccState from PELVORIA_NodeCurrentSetPoint where StatusID = 1210 AND NodeID = " + nodeID + " AND NetworkID = " + networkID);
                     if (dr.Read())
                     {
@@ -483,7 +491,7 @@ namespace PelvoriaBACnetServerClasses
                     }
                     else
                     {
-                        strSQL = "INSERT INTO PELVORIA_NodeCurrentSetpoint (NodeID, NetworkID, SetpointTemperature, CreatedBy, DeadbandSpan, OccState) VALUES(" + nodeID + ", " + networkID + ", " + strSetpoint + ", 'PELVORIA BACnet', " + strDeadband + ", " + occState + ")";
+                        strSQL = "INSERT INTO PELVORIA_NodeCurrentSetpoint (NodeID, NetworkID, SetpointTemperature, CreatedBy, DeadbandSpan, OccState) VALUES(" + nodeID + ", " + networkID + ", " + (strSetpoint == "" ? "NULL" : strSetpoint) + ", 'PELVORIA BACnet', " + (strDeadband == "" ? "NULL" : strDeadband) + ", " + occState + ")";
                     }
                 }
 
@@ -498,8 +506,11 @@ namespace PelvoriaBACnetServerClasses
                         helper.ExecuteQuery(strSQL);
                     }
                 }
-
-                helper.Disconnect();
+                }
+                finally
+                {
+                    helper.Disconnect();
+                }
             }
 
             /// <summary>

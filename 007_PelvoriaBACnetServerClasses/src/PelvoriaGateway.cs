@@ -52,13 +52,14 @@ namespace PelvoriaBACnetServerClasses
 		public int Stop()
 		{
 			logger.Info("Stopping the PELVORIA Gatweway.");
-            database.Disconnect();
 
 			if (gatewayStarted)
 			{
 				gatewayStarted = false;
 				// Wait for server thread to terminate
 				gatewayThread.Join();
+				// Only now, so the thread's last poll does not lose its connection or open a new one.
+				database.Disconnect();
 				
 				return 0;
             }

@@ -11,6 +11,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using log4net.Appender;
 using log4net.Config;
@@ -53,7 +54,7 @@ namespace Pelvoria.Tests.Gateway
         public void StartAndWait(int device)
         {
             Start();
-            Wait(() => !Bac("read " + device + " device " + device + " object-name").StartsWith("error"), "device " + device + " served");
+            Wait(() => !Regex.IsMatch(Bac("read " + device + " device " + device + " object-name"), "^(error|$)"), "device " + device + " served");
         }
 
         public void Dispose()

@@ -23,7 +23,7 @@ namespace Pelvoria.Tests.Gateway
                 Node(9105, 9105, false);
                 Sql("UPDATE PELVORIA_sysConfig SET ConfigValue = '1' WHERE ConfigName = 'BACnetRestartFlag'");
 
-                Wait(() => !Bac("read 9105 device 9105 object-name").StartsWith("error"), "the new node's device after the restart");
+                Wait(() => Bac("read 9105 device 9105 object-name") == "Node9105", "the new node's device after the restart");
                 Assert.Equal("0", Sql("SELECT ConfigValue FROM PELVORIA_sysConfig WHERE ConfigName = 'BACnetRestartFlag'"));
             }
         }

@@ -1,5 +1,6 @@
 // G2 poll of new readings and G6 the Adura lighting devices and their polling.
 using System;
+using System.Linq;
 using Xunit;
 using static Pelvoria.Tests.Gateway.GatewayHost;
 
@@ -31,6 +32,14 @@ namespace Pelvoria.Tests.Gateway
                 Assert.Equal("10", Bac("read 9101 ai 2 present-value"));
                 Assert.Equal("72", Bac("read 9101 ao 1 present-value"));
                 Assert.Equal("0", Bac("read 9101 bi 1 present-value"));
+
+                // A reading that does not parse fails its poll, but leaves the connection usable:
+                // the restart flag is still seen.
+                Reading(9101, 80, 75.5, null, 99, 50, true, "10010", 1, 2520, 0);
+                Sql("UPDATE PELVORIA_FwdChannelData SET AmbientTemp = NULL WHERE OrginatorID = 9101 AND StatusID = 2520");
+                Wait(() => gateway.Log().Any(l => l.Contains("Failed to get database updates")), "the failed poll");
+                Sql("UPDATE PELVORIA_sysConfig SET ConfigValue = '1' WHERE ConfigName = 'BACnetRestartFlag'");
+                Wait(() => "0".Equals(Sql("SELECT ConfigValue FROM PELVORIA_sysConfig WHERE ConfigName = 'BACnetRestartFlag'")), "the restart flag to be read");
             }
         }
 
@@ -39,6 +48,13 @@ namespace Pelvoria.Tests.Gateway
         {
             Sql("CREATE TABLE Adura_Lighting (ID int NOT NULL PRIMARY KEY, SensorName nvarchar(50) NOT NULL, KW float NULL, mAmps float NULL, RelayState float NULL, Status int NOT NULL, BACnetStatus int NOT NULL)");
             Sql("INSERT INTO Adura_Lighting (ID, SensorName, KW, mAmps, RelayState, Status, BACnetStatus) VALUES (1, 'Hall.LC1R', 0.5, 120, 1, 1, 2530)");
+            // No node is published yet (no BACnetObjectID): the lighting devices load all the same.
+            Assert.Null(Sql("SELECT MAX(BACnetObjectID) FROM PELVORIA_Nodes"));
+            using (GatewayHost gateway = new GatewayHost())
+            {
+                gateway.StartAndWait(2200001);
+                Assert.Equal("Hall.LC1R", Bac("read 2200001 device 2200001 object-name"));
+            }
             Node(9101, 9101, false);
             Reading(9101, 72, 73.5, null, 10, 90, false, "11111", 1, 2530, 60);
             using (GatewayHost gateway = new GatewayHost())

@@ -47,6 +47,11 @@ namespace Pelvoria.Tests.Gateway
 
                 Assert.Equal(1, Sql(Requests, 9102));
                 Assert.Equal(1, Sql("SELECT COUNT(*) FROM PELVORIA_NodeCurrentSetPoint WHERE NodeID = 9102 AND SetPointTemperature = 73 AND DeadbandSpan = 6 AND OccState = 1"));
+
+                // Unoccupied heating 60 does not pair with the occupied cooling 78 still waiting, but
+                // with the upper limit rebuilt from the stored request (73 +- 6/2 -> 76): 68 and 16.
+                Assert.Equal("ok", Bac("write 9102 ao 6 present-value 8 60"));
+                Assert.Equal(1, Sql("SELECT COUNT(*) FROM PELVORIA_NodeCurrentSetPoint WHERE NodeID = 9102 AND SetPointTemperature = 68 AND DeadbandSpan = 16 AND OccState = 2"));
             }
         }
 
@@ -55,6 +60,7 @@ namespace Pelvoria.Tests.Gateway
         {
             Node(9101, 9101, false);
             Reading(9101, 72, 73.5, null, 10, 90, false, "11111", 1, 2530, 60);
+            Node(9103, 9103, false);
             Sql("INSERT INTO PELVORIA_NodeCurrentSetPoint (NodeID, NetworkID, SetPointTemperature, DeadbandSpan, OccState, StatusID, CreatedBy) VALUES (9101, 1, 72, 0, 1, 1210, 'web')");
             using (GatewayHost gateway = new GatewayHost())
             {
@@ -65,6 +71,10 @@ namespace Pelvoria.Tests.Gateway
                 Assert.Equal("ok", Bac("write 9101 bo 1 present-value 8 inactive"));
                 Assert.Equal(1, Sql(Requests, 9101));
                 Assert.Equal(1, Sql("SELECT COUNT(*) FROM PELVORIA_NodeCurrentSetPoint WHERE NodeID = 9101 AND SetPointTemperature = 72 AND OccState = 2 AND StatusID = 1200"));
+
+                // A node with no current request yet: the change goes in without a setpoint.
+                Assert.Equal("ok", Bac("write 9103 bo 1 present-value 8 inactive"));
+                Assert.Equal(1, Sql("SELECT COUNT(*) FROM PELVORIA_NodeCurrentSetPoint WHERE NodeID = 9103 AND SetPointTemperature IS NULL AND OccState = 2 AND StatusID = 1200"));
             }
         }
     }
