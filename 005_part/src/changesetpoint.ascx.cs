@@ -103,10 +103,8 @@ using DorraTia;
                         if (objPELVORIA_DisplayMessage.ConfirmButtonID == "")
                         {
                             lblGroupName.Text = "Node Name";
-                            objHdnGroupName = (HiddenField)Parent.FindControl("hdnGroupValue");
-                            int intObjectID = int.Parse(objHdnGroupName.Value);
+                            int intObjectID = intGroupValue;
 
-                            intGroupValue = intObjectID;
                             string strSetPoint = "";
                             string strCurrentTemp = "";
                             string strSetPointDeltaValue = "";
