@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="../002_part/src/PELVORIA_InternalError.aspx.cs" Inherits="PELVORIA_InternalError" %>
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="PELVORIA_InternalError.aspx.cs" Inherits="PELVORIA_InternalError" %>
 <!DOCTYPE html>
 <html>
 <head runat="server">

@@ -1,4 +1,4 @@
-<%@ Control Language="C#" AutoEventWireup="true" CodeBehind="../005_part/src/changesetpoint.ascx.cs" Inherits="GroupInfo_ChangeSetPoint" %>
+<%@ Control Language="C#" AutoEventWireup="true" CodeBehind="changesetpoint.ascx.cs" Inherits="GroupInfo_ChangeSetPoint" %>
 <%@ Register Assembly="AjaxControlToolkit" Namespace="AjaxControlToolkit" TagPrefix="cc1" %>
 <%@ Register Src="pelvoria_displaymessage.ascx" TagName="DisplayMessage" TagPrefix="uc1" %>
 <div style="font-family: Verdana; font-size: 8pt">

@@ -1,4 +1,4 @@
-<%@ Control Language="C#" AutoEventWireup="true" CodeBehind="../003_part/src/pelvoria_rptnetworkdetails.ascx.cs" Inherits="PELVORIA_RptNetworkDetails" %>
+<%@ Control Language="C#" AutoEventWireup="true" CodeBehind="pelvoria_rptnetworkdetails.ascx.cs" Inherits="PELVORIA_RptNetworkDetails" %>
 <%@ Register Assembly="CrystalDecisions.Web" Namespace="CrystalDecisions.Web" TagPrefix="CR" %>
 <table style="font-family: Verdana; font-size: 8pt">
     <tr>
