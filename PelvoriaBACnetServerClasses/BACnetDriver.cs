@@ -214,13 +214,13 @@ namespace PelvoriaBACnetServerClasses
         private string occupancyStateActiveText;
         private string occupancyStateInactiveText;
 
-        private string noticationClassObjectName;
+        private string notificationClassObjectName;
         /// <summary>
         /// A value of -1 means no recipient: LoadPelvoriaDevice adds a recipient only when this is
         /// greater than -1.
         /// </summary>
-        private int noticationClassRecipientDevice;
-        private int noticationClassPriority;
+        private int notificationClassRecipientDevice;
+        private int notificationClassPriority;
 
         private int bbmdServer;
         /// <summary>
@@ -258,7 +258,7 @@ namespace PelvoriaBACnetServerClasses
         private List<int> virtualDeviceList;   // keeps track of listings from PELVORIA_Nodes which are virtual devices
         /// <summary>
         /// Offset added to the Adura_Lighting ID to form a device ID, and subtracted again to turn
-        /// a device ID back into a table ID. It stays 0 unless IsAduraPresense sets it. Example:
+        /// a device ID back into a table ID. It stays 0 unless IsAduraPresent sets it. Example:
         /// with 2200000, row ID 5 becomes device 2200005.
         /// </summary>
         private int m_MAX_WPTBACnetObjectIDGap;
@@ -266,7 +266,7 @@ namespace PelvoriaBACnetServerClasses
         //Adura Specific Objects
         private List<int> virtualAduraDeviceList;           // keeps track of listings from Adura_Lighting which are virtual devices        
         /// <summary>
-        /// Set once in SetConfigFile from IsAduraPresense. It decides whether the lighting objects
+        /// Set once in SetConfigFile from IsAduraPresent. It decides whether the lighting objects
         /// are configured, loaded, validated, updated and polled.
         /// </summary>
         private bool m_IsAduraPresent;
@@ -549,14 +549,14 @@ namespace PelvoriaBACnetServerClasses
                     occupancyStateTimeDelay = propertyList.GetValue("OccupancyState Object", "Alarm Time Delay", 30);
 
                     //Load the setpoint values from the "Notification Class" section:
-                    noticationClassObjectName = propertyList.GetValue("Notification Class", "ObjectName", "Alarms");
+                    notificationClassObjectName = propertyList.GetValue("Notification Class", "ObjectName", "Alarms");
                     // -1 is the default and means no recipient is added to the notification class.
-                    noticationClassRecipientDevice = propertyList.GetValue("Notification Class", "Recipient Device", -1);
-                    noticationClassPriority = propertyList.GetValue("Notification Class", "Priority", 192);
+                    notificationClassRecipientDevice = propertyList.GetValue("Notification Class", "Recipient Device", -1);
+                    notificationClassPriority = propertyList.GetValue("Notification Class", "Priority", 192);
 
                     // Runs a database query while the configuration is read. A failure here lands
                     // in the catch below, which leaves the lighting settings unread until the retry.
-                    m_IsAduraPresent = IsAduraPresense();
+                    m_IsAduraPresent = IsAduraPresent();
                     if (m_IsAduraPresent)
                     {
                         //Load the setpoint values from the "LightWattage Object" section:
@@ -791,9 +791,9 @@ namespace PelvoriaBACnetServerClasses
                     propertyList.SetValue("OccupancyState Object", "Alarm Time Delay", occupancyStateTimeDelay);
 
                     //Save the setpoint values    
-                    propertyList.SetValue("Notification Class", "ObjectName", noticationClassObjectName);
-                    propertyList.SetValue("Notification Class", "Recipient Device", noticationClassRecipientDevice);
-                    propertyList.SetValue("Notification Class", "Priority", noticationClassPriority);
+                    propertyList.SetValue("Notification Class", "ObjectName", notificationClassObjectName);
+                    propertyList.SetValue("Notification Class", "Recipient Device", notificationClassRecipientDevice);
+                    propertyList.SetValue("Notification Class", "Priority", notificationClassPriority);
 
 
                     
@@ -957,10 +957,10 @@ namespace PelvoriaBACnetServerClasses
                 _BACnetModule.GetLocalDevice().SetDeviceID(BACnetObjectID.BACNET_MAX_INSTANCE);
                 _BACnetModule.GetLocalDevice().GetObjectName().SetString(localDeviceObjectName);
                 _BACnetModule.GetLocalDevice().GetDescription().SetString(localDeviceDescription);
-                ((CBACnetObjectDevice)_BACnetModule.GetLocalDevice()).GetLocation().SetString(localDeviceLocation);
-                ((CBACnetObjectDevice)_BACnetModule.GetLocalDevice()).GetModelName().SetString(localDeviceModelName);
+                _BACnetModule.GetLocalDevice().GetLocation().SetString(localDeviceLocation);
+                _BACnetModule.GetLocalDevice().GetModelName().SetString(localDeviceModelName);
                 Version version = Assembly.GetExecutingAssembly().GetName().Version;
-                ((CBACnetObjectDevice)_BACnetModule.GetLocalDevice()).GetApplicationSoftwareVersion().SetString(version.Major + "." + version.Minor + "." + version.Build + "." + version.Revision);
+                _BACnetModule.GetLocalDevice().GetApplicationSoftwareVersion().SetString(version.Major + "." + version.Minor + "." + version.Build + "." + version.Revision);
 
                 port = _BACnetModule.GetPorts().Add();
                 port.GetIP().SetNetworkNumber(localNetworkNumber);
@@ -1278,8 +1278,8 @@ namespace PelvoriaBACnetServerClasses
         /// highest PELVORIA_Nodes BACnetObjectID is below 2180000, or there is none; otherwise the
         /// offset stays 0.
         /// </summary>
-        private Boolean IsAduraPresense() {
-            Boolean flag = false;
+        private Boolean IsAduraPresent() {
+            Boolean aduraPresent = false;
             // checks whether Adura tables are present or not and it is not empty
             DatabaseHelper databaseHelper = new DatabaseHelper();
             // A single batch serves both checks: it returns 0 when the table is missing and
@@ -1292,7 +1292,7 @@ namespace PelvoriaBACnetServerClasses
 	        sr.Read();
             // if adura table does not exist
 	        if(!sr.IsDBNull(0) && int.Parse(sr[0].ToString()) == 0){
-		        flag = false;
+		        aduraPresent = false;
 	        }
             else
             {
@@ -1302,11 +1302,11 @@ namespace PelvoriaBACnetServerClasses
                     m_MAX_WPTBACnetObjectIDGap = 2200000;
                 }
                 // if both are present and not empty
-                flag = true;
+                aduraPresent = true;
             }
             sr.Close();
 	        databaseHelper.Disconnect();
-	        return flag;
+	        return aduraPresent;
         } 
         /// <summary>
         /// Creates the default objects for one thermostat, but only for a device that was not
@@ -1370,7 +1370,7 @@ namespace PelvoriaBACnetServerClasses
                     setpoint.SetNotifyType(setpointNotifyType);
                     // Every object reports through notification class instance 1, which is created
                     // at the end of this method.
-                    setpoint.SetNotificationClass((UInt32)1);
+                    setpoint.SetNotificationClass(1);
                     setpoint.SetLowLimit(setpointLoLimit);
                     setpoint.SetHighLimit(setpointHiLimit);
                     setpoint.SetDeadband(setpointDeadband);
@@ -1394,7 +1394,7 @@ namespace PelvoriaBACnetServerClasses
                     setpoint_UN.SetMaxPresValue(setpointMaxPresValue_UN);
                     setpoint_UN.SetResolution(setpointResolution_UN);
                     setpoint_UN.SetNotifyType(setpointNotifyType_UN);
-                    setpoint_UN.SetNotificationClass((UInt32)1);
+                    setpoint_UN.SetNotificationClass(1);
                     setpoint_UN.SetLowLimit(setpointLoLimit_UN);
                     setpoint_UN.SetHighLimit(setpointHiLimit_UN);
                     setpoint_UN.SetDeadband(setpointDeadband_UN);
@@ -1418,7 +1418,7 @@ namespace PelvoriaBACnetServerClasses
                     setpoint_CA.SetMaxPresValue(setpointMaxPresValue_CA);
                     setpoint_CA.SetResolution(setpointResolution_CA);
                     setpoint_CA.SetNotifyType(setpointNotifyType_CA);
-                    setpoint_CA.SetNotificationClass((UInt32)1);
+                    setpoint_CA.SetNotificationClass(1);
                     setpoint_CA.SetLowLimit(setpointLoLimit_CA);
                     setpoint_CA.SetHighLimit(setpointHiLimit_CA);
                     setpoint_CA.SetDeadband(setpointDeadband_CA);
@@ -1440,7 +1440,7 @@ namespace PelvoriaBACnetServerClasses
                     setpoint_HB.SetMaxPresValue(setpointMaxPresValue_HB);
                     setpoint_HB.SetResolution(setpointResolution_HB);
                     setpoint_HB.SetNotifyType(setpointNotifyType_HB);
-                    setpoint_HB.SetNotificationClass((UInt32)1);
+                    setpoint_HB.SetNotificationClass(1);
                     setpoint_HB.SetLowLimit(setpointLoLimit_HB);
                     setpoint_HB.SetHighLimit(setpointHiLimit_HB);
                     setpoint_HB.SetDeadband(setpointDeadband_HB);
@@ -1462,7 +1462,7 @@ namespace PelvoriaBACnetServerClasses
                     setpoint_CA_UN.SetMaxPresValue(setpointMaxPresValue_CA_UN);
                     setpoint_CA_UN.SetResolution(setpointResolution_CA_UN);
                     setpoint_CA_UN.SetNotifyType(setpointNotifyType_CA_UN);
-                    setpoint_CA_UN.SetNotificationClass((UInt32)1);
+                    setpoint_CA_UN.SetNotificationClass(1);
                     setpoint_CA_UN.SetLowLimit(setpointLoLimit_CA_UN);
                     setpoint_CA_UN.SetHighLimit(setpointHiLimit_CA_UN);
                     setpoint_CA_UN.SetDeadband(setpointDeadband_CA_UN);
@@ -1484,7 +1484,7 @@ namespace PelvoriaBACnetServerClasses
                     setpoint_HB_UN.SetMaxPresValue(setpointMaxPresValue_HB_UN);
                     setpoint_HB_UN.SetResolution(setpointResolution_HB_UN);
                     setpoint_HB_UN.SetNotifyType(setpointNotifyType_HB_UN);
-                    setpoint_HB_UN.SetNotificationClass((UInt32)1);
+                    setpoint_HB_UN.SetNotificationClass(1);
                     setpoint_HB_UN.SetLowLimit(setpointLoLimit_HB_UN);
                     setpoint_HB_UN.SetHighLimit(setpointHiLimit_HB_UN);
                     setpoint_HB_UN.SetDeadband(setpointDeadband_HB_UN);
@@ -1507,7 +1507,7 @@ namespace PelvoriaBACnetServerClasses
                 temperature.SetMaxPresValue(tempMaxPresValue);
                 temperature.SetResolution(tempResolution);
                 temperature.SetNotifyType(tempNotifyType);
-                temperature.SetNotificationClass((UInt32)1);
+                temperature.SetNotificationClass(1);
                 temperature.SetLowLimit(temperatureLoLimit);
                 temperature.SetHighLimit(temperatureHiLimit);
                 temperature.SetDeadband(temperatureDeadband);
@@ -1530,7 +1530,7 @@ namespace PelvoriaBACnetServerClasses
                 pressure.SetMaxPresValue(branchPressureMaxPresValue);
                 pressure.SetResolution(branchPressureResolution);
                 pressure.SetNotifyType(branchPressureNotifyType);
-                pressure.SetNotificationClass((UInt32)1);
+                pressure.SetNotificationClass(1);
                 pressure.SetLowLimit(branchPressureLoLimit);
                 pressure.SetHighLimit(branchPressureHiLimit);
                 pressure.SetDeadband(branchPressureDeadband);
@@ -1552,7 +1552,7 @@ namespace PelvoriaBACnetServerClasses
                 battery.SetMaxPresValue(batteryLevelMaxPresValue);
                 battery.SetResolution(batteryLevelResolution);
                 battery.SetNotifyType(batteryLevelNotifyType);
-                battery.SetNotificationClass((UInt32)1);
+                battery.SetNotificationClass(1);
                 battery.SetLowLimit(batteryLevelLoLimit);
                 battery.SetHighLimit(batteryLevelHiLimit);
                 battery.SetDeadband(batteryLevelDeadband);
@@ -1565,61 +1565,61 @@ namespace PelvoriaBACnetServerClasses
                 battery.GetEventEnable().SetToNormal(batteryLevelAlarms);
                 battery.GetEventEnable().SetToOffNormal(batteryLevelAlarms);
 
-                CBACnetObjectBinaryInput occupancy = new CBACnetObjectBinaryInput(objects.Add(BACnetObjectType.OBJECT_BINARY_INPUT, 1));
-                occupancy.SetReliability(reliabilityType);
-                occupancy.GetObjectName().SetString(nodeName + "_" + occupancyOverrideObjectName);
-                occupancy.GetDescription().SetString(nodeName + "_" + occupancyOverrideObjectName);
-                occupancy.GetActiveText().SetString(occupancyOverrideActiveText);
-                occupancy.GetInactiveText().SetString(occupancyOverrideInactiveText);
-                occupancy.SetNotifyType(occupancyOverrideNotifyType);
-                occupancy.SetNotificationClass((UInt32)1);
-                occupancy.SetEventReportingDisable(!occupancyOverrideAlarms);
+                CBACnetObjectBinaryInput occOverride = new CBACnetObjectBinaryInput(objects.Add(BACnetObjectType.OBJECT_BINARY_INPUT, 1));
+                occOverride.SetReliability(reliabilityType);
+                occOverride.GetObjectName().SetString(nodeName + "_" + occupancyOverrideObjectName);
+                occOverride.GetDescription().SetString(nodeName + "_" + occupancyOverrideObjectName);
+                occOverride.GetActiveText().SetString(occupancyOverrideActiveText);
+                occOverride.GetInactiveText().SetString(occupancyOverrideInactiveText);
+                occOverride.SetNotifyType(occupancyOverrideNotifyType);
+                occOverride.SetNotificationClass(1);
+                occOverride.SetEventReportingDisable(!occupancyOverrideAlarms);
                 if (occupancyOverrideAlarmValue)
                 {
-                    occupancy.SetAlarmValue(BACnetBinaryPV.BINARY_ACTIVE);
+                    occOverride.SetAlarmValue(BACnetBinaryPV.BINARY_ACTIVE);
                 }
                 else
                 {
-                    occupancy.SetAlarmValue(BACnetBinaryPV.BINARY_INACTIVE);
+                    occOverride.SetAlarmValue(BACnetBinaryPV.BINARY_INACTIVE);
                 }
 
-                occupancy.SetTimeDelay(occupancyOverrideTimeDelay);
-                occupancy.SetOptionalPropertiesFlag(OPTIONAL_PROPERTIES.OPTIONAL_EVENT_PROPERTIES, occupancyOverrideAlarms);
-                occupancy.GetEventEnable().SetToFault(occupancyOverrideAlarms);
-                occupancy.GetEventEnable().SetToNormal(occupancyOverrideAlarms);
-                occupancy.GetEventEnable().SetToOffNormal(occupancyOverrideAlarms);
+                occOverride.SetTimeDelay(occupancyOverrideTimeDelay);
+                occOverride.SetOptionalPropertiesFlag(OPTIONAL_PROPERTIES.OPTIONAL_EVENT_PROPERTIES, occupancyOverrideAlarms);
+                occOverride.GetEventEnable().SetToFault(occupancyOverrideAlarms);
+                occOverride.GetEventEnable().SetToNormal(occupancyOverrideAlarms);
+                occOverride.GetEventEnable().SetToOffNormal(occupancyOverrideAlarms);
 
-                CBACnetObjectBinaryOutput state = new CBACnetObjectBinaryOutput(objects.Add(BACnetObjectType.OBJECT_BINARY_OUTPUT, 1));
-                state.GetPresentValue().SetReliability(reliabilityType);
-                state.GetObjectName().SetString(nodeName + "_" + occupancyStateObjectName);
-                state.GetDescription().SetString(nodeName + "_" + occupancyStateObjectName);
-                state.GetActiveText().SetString(occupancyStateActiveText);
-                state.GetInactiveText().SetString(occupancyStateInactiveText);
-                state.SetNotifyType(occupancyStateNotifyType);
-                state.SetNotificationClass((UInt32)1);
-                state.SetEventReportingDisable(!occupancyStateAlarms);
-                state.SetTimeDelay(occupancyStateTimeDelay);
-                state.SetOptionalPropertiesFlag(OPTIONAL_PROPERTIES.OPTIONAL_EVENT_PROPERTIES, occupancyStateAlarms);
-                state.GetEventEnable().SetToFault(occupancyStateAlarms);
-                state.GetEventEnable().SetToNormal(occupancyStateAlarms);
-                state.GetEventEnable().SetToOffNormal(occupancyStateAlarms);
+                CBACnetObjectBinaryOutput occupancyState = new CBACnetObjectBinaryOutput(objects.Add(BACnetObjectType.OBJECT_BINARY_OUTPUT, 1));
+                occupancyState.GetPresentValue().SetReliability(reliabilityType);
+                occupancyState.GetObjectName().SetString(nodeName + "_" + occupancyStateObjectName);
+                occupancyState.GetDescription().SetString(nodeName + "_" + occupancyStateObjectName);
+                occupancyState.GetActiveText().SetString(occupancyStateActiveText);
+                occupancyState.GetInactiveText().SetString(occupancyStateInactiveText);
+                occupancyState.SetNotifyType(occupancyStateNotifyType);
+                occupancyState.SetNotificationClass(1);
+                occupancyState.SetEventReportingDisable(!occupancyStateAlarms);
+                occupancyState.SetTimeDelay(occupancyStateTimeDelay);
+                occupancyState.SetOptionalPropertiesFlag(OPTIONAL_PROPERTIES.OPTIONAL_EVENT_PROPERTIES, occupancyStateAlarms);
+                occupancyState.GetEventEnable().SetToFault(occupancyStateAlarms);
+                occupancyState.GetEventEnable().SetToNormal(occupancyStateAlarms);
+                occupancyState.GetEventEnable().SetToOffNormal(occupancyStateAlarms);
 
                 CBACnetObjectNotificationClass notificationClass = new CBACnetObjectNotificationClass(objects.Add(BACnetObjectType.OBJECT_NOTIFICATION_CLASS, 1));
-                notificationClass.GetObjectName().SetString(nodeName + "_" + noticationClassObjectName);
-                notificationClass.GetDescription().SetString(nodeName + "_" + noticationClassObjectName);
+                notificationClass.GetObjectName().SetString(nodeName + "_" + notificationClassObjectName);
+                notificationClass.GetDescription().SetString(nodeName + "_" + notificationClassObjectName);
                 // Indexes 0, 1 and 2 are the to-offnormal, to-fault and to-normal priorities, and
                 // all three get the same value.
-                notificationClass.SetPriority(noticationClassPriority, 0);
-                notificationClass.SetPriority(noticationClassPriority, 1);
-                notificationClass.SetPriority(noticationClassPriority, 2);
+                notificationClass.SetPriority(notificationClassPriority, 0);
+                notificationClass.SetPriority(notificationClassPriority, 1);
+                notificationClass.SetPriority(notificationClassPriority, 2);
                 // Every transition needs an acknowledgement.
                 notificationClass.GetAckRequired().SetToFault(true);
                 notificationClass.GetAckRequired().SetToNormal(true);
                 notificationClass.GetAckRequired().SetToOffNormal(true);
 
-                if (noticationClassRecipientDevice > -1)
+                if (notificationClassRecipientDevice > -1)
                 {
-                    notificationClass.GetRecipientList().Add().Set(noticationClassRecipientDevice);
+                    notificationClass.GetRecipientList().Add().Set(notificationClassRecipientDevice);
                 }
             }
             catch(Exception e)
@@ -1687,7 +1687,7 @@ namespace PelvoriaBACnetServerClasses
                 lightWattage.SetMaxPresValue(lightWattageMaxPresValue);
                 lightWattage.SetResolution(lightWattageResolution);
                 lightWattage.SetNotifyType(lightWattageNotifyType);
-                lightWattage.SetNotificationClass((UInt32)1);
+                lightWattage.SetNotificationClass(1);
                 lightWattage.SetLowLimit(lightWattageLoLimit);
                 lightWattage.SetHighLimit(lightWattageHiLimit);
                 lightWattage.SetDeadband(lightWattageDeadband);
@@ -1709,7 +1709,7 @@ namespace PelvoriaBACnetServerClasses
                 lightCurrent.SetMaxPresValue(lightCurrentMaxPresValue);
                 lightCurrent.SetResolution(lightCurrentResolution);
                 lightCurrent.SetNotifyType(lightCurrentNotifyType);
-                lightCurrent.SetNotificationClass((UInt32)1);
+                lightCurrent.SetNotificationClass(1);
                 lightCurrent.SetLowLimit(lightCurrentLoLimit);
                 lightCurrent.SetHighLimit(lightCurrentHiLimit);
                 lightCurrent.SetDeadband(lightCurrentDeadband);
@@ -1731,7 +1731,7 @@ namespace PelvoriaBACnetServerClasses
                 lightRelayState.SetMaxPresValue(lightRelayStateMaxPresValue);
                 lightRelayState.SetResolution(lightRelayStateResolution);
                 lightRelayState.SetNotifyType(lightRelayStateNotifyType);
-                lightRelayState.SetNotificationClass((UInt32)1);
+                lightRelayState.SetNotificationClass(1);
                 lightRelayState.SetLowLimit(lightRelayStateLoLimit);
                 lightRelayState.SetHighLimit(lightRelayStateHiLimit);
                 lightRelayState.SetDeadband(lightRelayStateDeadband);
@@ -1753,7 +1753,7 @@ namespace PelvoriaBACnetServerClasses
                 lightStatus.SetMaxPresValue(lightStatusMaxPresValue);
                 lightStatus.SetResolution(lightStatusResolution);
                 lightStatus.SetNotifyType(lightStatusNotifyType);
-                lightStatus.SetNotificationClass((UInt32)1);
+                lightStatus.SetNotificationClass(1);
                 lightStatus.SetLowLimit(lightStatusLoLimit);
                 lightStatus.SetHighLimit(lightStatusHiLimit);
                 lightStatus.SetDeadband(lightStatusDeadband);
@@ -2669,16 +2669,16 @@ namespace PelvoriaBACnetServerClasses
                             Int32 deviceID,
                             BACnetObjectType objectType,
                             int instance,
-                            int value)
+                            int occState)
         {
             CBACnetObjectPropertyValue propertyValue = propertyValues.GetObjectPropertyValues().Add(deviceID, objectType, instance, BACnetPropertyIdentifier.PROP_RELINQUISH_DEFAULT);
-            if(value == 2)
+            if(occState == 2)
             {
-                propertyValue.GetWriteValue().SetEnumerated(0);
+                propertyValue.GetWriteValue().SetEnumerated((int)BACnetBinaryPV.BINARY_INACTIVE);
             }
             else
             {
-                propertyValue.GetWriteValue().SetEnumerated(1);
+                propertyValue.GetWriteValue().SetEnumerated((int)BACnetBinaryPV.BINARY_ACTIVE);
             }
 
             for (int pri = 1; pri <= 16; pri++)

@@ -128,7 +128,7 @@ namespace PelvoriaBACnetServerClasses
             /// </summary>
             public override int OnIam(CBACnetAddress sourceAddress, CBACnetAddress originalSourceAddress, CBACnetServiceIam service)
             {
-                return (int)0;
+                return 0;
             }
         }
 
@@ -214,7 +214,7 @@ namespace PelvoriaBACnetServerClasses
             /// </summary>
             private string GetDeadbandInsertQuery(string strNodeID, string strNetworkID, int lowerSetpoint, int upperSetpoint, string strOccState)
             {
-                return "If Not Exists (select NodeID from PELVORIA_NodeCurrentSetPoint where StatusID = 1200 AND CreatedBy = 'PELVORIA BACnet' AND NodeID = " + strNodeID + " AND NetworkID = " + strNetworkID + " AND SetPointTemperature = " + ((int)(upperSetpoint + lowerSetpoint) / 2).ToString() + " AND DeadbandSpan = " + (upperSetpoint - lowerSetpoint).ToString() + " AND OccState = " + strOccState + " ) INSERT INTO PELVORIA_NodeCurrentSetpoint (NodeID, NetworkID, SetpointTemperature, CreatedBy, DeadbandSpan, OccState) VALUES(" + strNodeID + ", " + strNetworkID + ", " + ((int)(upperSetpoint + lowerSetpoint) / 2).ToString() + ", 'PELVORIA BACnet', " + (upperSetpoint - lowerSetpoint).ToString() + ", " + strOccState + ")";
+                return "If Not Exists (select NodeID from PELVORIA_NodeCurrentSetPoint where StatusID = 1200 AND CreatedBy = 'PELVORIA BACnet' AND NodeID = " + strNodeID + " AND NetworkID = " + strNetworkID + " AND SetPointTemperature = " + ((upperSetpoint + lowerSetpoint) / 2).ToString() + " AND DeadbandSpan = " + (upperSetpoint - lowerSetpoint).ToString() + " AND OccState = " + strOccState + " ) INSERT INTO PELVORIA_NodeCurrentSetpoint (NodeID, NetworkID, SetpointTemperature, CreatedBy, DeadbandSpan, OccState) VALUES(" + strNodeID + ", " + strNetworkID + ", " + ((upperSetpoint + lowerSetpoint) / 2).ToString() + ", 'PELVORIA BACnet', " + (upperSetpoint - lowerSetpoint).ToString() + ", " + strOccState + ")";
             }
 
             /// <summary>

@@ -137,7 +137,6 @@ namespace PelvoriaBACnetServerClasses
         /// </summary>
         public SqlDataReader GetRecordset(string query, SqlTransaction transaction)
         {
-            SqlDataReader reader = null;
             if (connection == null)
             {
                 Connect();
@@ -147,8 +146,7 @@ namespace PelvoriaBACnetServerClasses
             {
                 SqlCommand cmd = new SqlCommand(query, connection);
                 cmd.Transaction = transaction;
-                reader = cmd.ExecuteReader();
-                return reader;
+                return cmd.ExecuteReader();
             }
             catch (Exception ex)
             {

@@ -105,8 +105,7 @@ namespace PelvoriaBACnetServerClasses
                 if (database.IsConnected() == true)
                 {
                     SqlDataReader rd = database.GetRecordset("select ConfigValue from PELVORIA_sysConfig where ConfigName = 'BACnetRestartFlag' and ConfigValue=1");
-                    var fieldCount = rd.HasRows;
-                    if (fieldCount == true)
+                    if (rd.HasRows)
                     {
 
                         // Clears the flag before reporting a restart, so each set of the flag
@@ -138,7 +137,7 @@ namespace PelvoriaBACnetServerClasses
 		/// </summary>
 		private void GatewayThreadFunction()
 		{
-			DateTime nextModify = DateTime.Now;
+			DateTime lastPoll = DateTime.Now;
 
 			StartPELVORIAServer();
 
@@ -147,7 +146,7 @@ namespace PelvoriaBACnetServerClasses
 				// Polls only after pollInterval ms have passed since the last poll ended, so a
 				// slow poll pushes back the next one. With the default 5000, a poll that finishes
 				// at 12:00:03 makes the next one due after 12:00:08.
-				if (nextModify.AddMilliseconds(pollInterval) < DateTime.Now)
+				if (lastPoll.AddMilliseconds(pollInterval) < DateTime.Now)
 				{
                     if (IsRestartRequired(database) == true)
                     {
@@ -158,7 +157,7 @@ namespace PelvoriaBACnetServerClasses
                     {
                         BACnetDriver.Instance.PollDatabase(database);
                     }
-					nextModify = DateTime.Now;
+					lastPoll = DateTime.Now;
 				}
 
 				// Short sleep keeps the loop from spinning and lets a cleared gatewayStarted flag
