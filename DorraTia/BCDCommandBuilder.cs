@@ -30,8 +30,8 @@ namespace DorraTia
         private string strErrorMessage = "";
         private int intBCDMasterKey = 0;
         /// <summary>
-        /// Set by each successful insert through the out parameter of InsertBwdChanneldata, so it
-        /// holds the id of the last queued row.
+        /// Set by each insert through the out parameter of InsertBwdChanneldata, so it holds the id
+        /// of the last queued row, or 0 when none came back.
         /// </summary>
         private short intBCDId = 0;
         const short BufferOutSize = 32;
@@ -39,7 +39,7 @@ namespace DorraTia
         /// Copied onto every command built by sendBCDCommandToNode; time sync overrides it with
         /// PriorityFlag.VeryHigh.
         /// </summary>
-        short intPriority = 1;
+        short intPriority = (short)PriorityFlag.Low;
         private short intparam1 = 0;
         private short intparam2 = 0;
         private short intparam3 = 0;
@@ -85,8 +85,7 @@ namespace DorraTia
         }
 
         /// <summary>
-        /// Command codes written into the Command field; the switch in sendBCDCommandToNode uses
-        /// the same numbers as literals.
+        /// Command codes written into the Command field and switched on in sendBCDCommandToNode.
         /// </summary>
         const byte constSetTemp = 1;
         const byte constTimeSync = 6;
@@ -356,7 +355,7 @@ namespace DorraTia
         /// </summary>
         private short getNodeDeltaTemp(DataTable dtNodeCurrentSetpoint, int intNodeID)
         {
-            Int32 tmp=0;
+            Int32 intNewSetpoint=0;
             DataView dvNodeCurSetpoint = dtNodeCurrentSetpoint.DefaultView;
             // Changes the shared DefaultView filter of the table; each call replaces the filter
             // left by the previous call.
@@ -364,14 +363,14 @@ namespace DorraTia
 
             if (dvNodeCurSetpoint.Count > 0 && dvNodeCurSetpoint[0]["SetTemp"] != DBNull.Value)
             {
-                tmp = ParseInt16(intDeltaSetpoint + ParseInt16(dvNodeCurSetpoint[0]["SetTemp"].ToString()));
+                intNewSetpoint = ParseInt16(intDeltaSetpoint + ParseInt16(dvNodeCurSetpoint[0]["SetTemp"].ToString()));
             }
             else
             {
-                tmp = ParseInt16(intDeltaSetpoint + 72);
+                intNewSetpoint = ParseInt16(intDeltaSetpoint + 72);
             }
 
-            return ParseInt16(tmp);
+            return ParseInt16(intNewSetpoint);
 
         }
 
@@ -394,9 +393,9 @@ namespace DorraTia
 
             objBwdChannelData.Command = byte.Parse(Command.ToString());
 
-            switch (int.Parse(Command.ToString()))
+            switch (Command)
             {
-                case 1:
+                case constSetTemp:
                     objBwdChannelData.Param1 = intparam1;
                     objBwdChannelData.Param2 = intparam2;
                     objBwdChannelData.Param3 = intparam3;
@@ -413,14 +412,14 @@ namespace DorraTia
                     }
 
                     break;
-                case 8:
+                case constKeypadLock:
                     objBwdChannelData.Param1 = intparam1;
                     break;
-                case 9:
+                case constSettempLimits:
                     objBwdChannelData.Param1 = intparam1;
                     objBwdChannelData.Param2 = intparam2;
                     break;
-                case 10:
+                case constTempOffset:
                     objBwdChannelData.Param1 = intparam1;
                     break;
                 case 11:
@@ -445,7 +444,7 @@ namespace DorraTia
             objBwdChannelData.Priority = intPriority;
             objBwdChannelData.CreatedBy = strCreatedBy;
 
-            return CreateBackChannelData((BwdChannelData)objBwdChannelData);
+            return CreateBackChannelData(objBwdChannelData);
         }
 
         /// <summary>
@@ -459,13 +458,12 @@ namespace DorraTia
 
                 BwdChannelData objBwdChannelData = new BwdChannelData();
 
-                string strTmpNetID = "";
+                string strNetworkID = "";
 
                 short intHour = 0;
                 short intTwoDigitYear = 0;
-                string strHour = "";
 
-                strTmpNetID = System.Configuration.ConfigurationSettings.AppSettings["NetworkID"].ToString();
+                strNetworkID = System.Configuration.ConfigurationSettings.AppSettings["NetworkID"].ToString();
 
                 dtCurrentDateTime = DateTime.Now;
                 
@@ -473,17 +471,15 @@ namespace DorraTia
                 objCommon.DebugLog("Current Time:" + dtCurrentDateTime.ToString());
                 // Each date and time part is parsed as hex, so its decimal digits become BCD. For
                 // example, 14:37 gives minutes 0x37 and hour 0x14 | 0x80 = 0x94.
-                strHour = dtCurrentDateTime.ToString("HH");
-
-                intHour = (short)(short.Parse(strHour, NumberStyles.HexNumber) | short.Parse("80", NumberStyles.HexNumber));
+                intHour = (short)(short.Parse(dtCurrentDateTime.ToString("HH"), NumberStyles.HexNumber) | short.Parse("80", NumberStyles.HexNumber));
                 // The year is parsed as decimal, not BCD, unlike the other fields.
                 intTwoDigitYear = short.Parse(dtCurrentDateTime.ToString("yy"));
                 objBwdChannelData.MsgType = 10;
                 // A hex digit is appended to the configured network id: "A" becomes 0xA0 = 160.
                 // The value must fit a byte, or Parse throws and the packet is only logged as
                 // fatal.
-                objBwdChannelData.NetworkID = byte.Parse(short.Parse(strTmpNetID + "0", NumberStyles.AllowHexSpecifier).ToString());
-                objBwdChannelData.MsgLength = (short)15;
+                objBwdChannelData.NetworkID = byte.Parse(short.Parse(strNetworkID + "0", NumberStyles.AllowHexSpecifier).ToString());
+                objBwdChannelData.MsgLength = 15;
                 objBwdChannelData.Param1 = short.Parse(dtCurrentDateTime.ToString("ss"), NumberStyles.HexNumber);
                 objBwdChannelData.Param2 = short.Parse(dtCurrentDateTime.ToString("mm"), NumberStyles.HexNumber);
                 objBwdChannelData.Param3 = intHour;
@@ -685,7 +681,7 @@ namespace DorraTia
             if (intNodeID == 0)
             {
                 // Always 1, so the check below always passes.
-                intCommand = 1;
+                intCommand = constSetTemp;
                 DataSet dsNodeGroup = objDBComponent.GetNodeDetailsAndOccState(NodeGroupID);
 
                 objCommon.DebugLog("Node Group ID : " + NodeGroupID.ToString());

@@ -44,7 +44,7 @@ namespace DorraTia
             // When PELVORIA_Hub has no row or its ID is NULL, the method falls back to 1.
             Database db = DatabaseFactory.CreateDatabase();
             short NetworkID = 1;
-            string strSQL = "" + "SELECT TOP 1 ID FROM PELVORIA_Hub" + "";
+            string strSQL = "SELECT TOP 1 ID FROM PELVORIA_Hub";
             System.Data.Common.DbCommand dbCommand = db.GetSqlStringCommand(strSQL);
             using (System.Data.Common.DbDataReader dbDataReader = (System.Data.Common.DbDataReader)db.ExecuteReader(dbCommand))
             {
@@ -107,7 +107,7 @@ namespace DorraTia
             db.AddOutParameter(dbCommand, "@p_IsBCDExist", DbType.Int16, 4);
             executeNonQuery(db, dbCommand);
             // Stays 0 when the procedure leaves the output parameter NULL.
-            int NumOfBCDs = 0; ;
+            int NumOfBCDs = 0;
             int.TryParse(dbCommand.Parameters["@p_IsBCDExist"].Value.ToString(), out NumOfBCDs);
             return NumOfBCDs;
 
@@ -137,9 +137,7 @@ namespace DorraTia
             // two in step.
             string strSQL = "SELECT HopCount, NetworkID, OrginatorID, RoutingInfo FROM PELVORIA_FwdChannelData WHERE ProcessStatusID=2410";
             System.Data.Common.DbCommand dbCommand = db.GetSqlStringCommand(strSQL);
-            DataSet dsNodesRoutingInfo = null;
-            dsNodesRoutingInfo = db.ExecuteDataSet(dbCommand);
-            return dsNodesRoutingInfo;
+            return db.ExecuteDataSet(dbCommand);
 
         }
 
@@ -242,9 +240,7 @@ namespace DorraTia
 
             Database db = DatabaseFactory.CreateDatabase();
             System.Data.Common.DbCommand dbCommand = db.GetStoredProcCommand("[usp_GetBCDDataForHub]");
-            DataSet dsBwdChannelData = null;
-            dsBwdChannelData = db.ExecuteDataSet(dbCommand);
-            return dsBwdChannelData;
+            return db.ExecuteDataSet(dbCommand);
 
         }
 
@@ -369,9 +365,7 @@ namespace DorraTia
                         + "FROM [PELVORIA_NodeGroupDetails] a INNER JOIN PELVORIA_Nodes b ON a.NodeID=b.ID ORDER BY a.[NodeID]";
             }
             System.Data.Common.DbCommand dbCommand = db.GetSqlStringCommand(strSQL);
-            DataSet dsNodeGroupDetails = null;
-            dsNodeGroupDetails = db.ExecuteDataSet(dbCommand);
-            return dsNodeGroupDetails;
+            return db.ExecuteDataSet(dbCommand);
 
         }
         public DataSet GetNodeDetailsAndOccState(Int32 NodeGroupID)
@@ -385,9 +379,7 @@ namespace DorraTia
                                             + " WHERE b.NodeGroupID={0} and a.ProcessStatusID = 2410 ", NodeGroupID);
     
             System.Data.Common.DbCommand dbCommand = db.GetSqlStringCommand(strSQL);
-            DataSet dsNodeGroupDetails = null;
-            dsNodeGroupDetails = db.ExecuteDataSet(dbCommand);
-            return dsNodeGroupDetails;
+            return db.ExecuteDataSet(dbCommand);
 
         }
         public DataSet GetNodeDetails(Int32 NodeID)
@@ -398,9 +390,7 @@ namespace DorraTia
             string strSQL = string.Format("SELECT * FROM [PELVORIA_Nodes] WHERE ID={0} ", NodeID);
 
             System.Data.Common.DbCommand dbCommand = db.GetSqlStringCommand(strSQL);
-            DataSet dsNodeGroupDetails = null;
-            dsNodeGroupDetails = db.ExecuteDataSet(dbCommand);
-            return dsNodeGroupDetails;
+            return db.ExecuteDataSet(dbCommand);
 
         }
         /// <summary>
@@ -417,9 +407,7 @@ namespace DorraTia
 
             Database db = DatabaseFactory.CreateDatabase();
             System.Data.Common.DbCommand dbCommand = db.GetStoredProcCommand("[usp_GetProfileQueueData]");
-            DataSet dsProfileQueueData = null;
-            dsProfileQueueData = db.ExecuteDataSet(dbCommand);
-            return dsProfileQueueData;
+            return db.ExecuteDataSet(dbCommand);
 
         }
 
@@ -484,19 +472,15 @@ namespace DorraTia
 
             Database db = DatabaseFactory.CreateDatabase();
             System.Data.Common.DbCommand dbCommand = db.GetStoredProcCommand("[usp_GetNodesForAmbOffsetCmd]");
-            DataSet dsNodeAmbOffset = null;
-            dsNodeAmbOffset = db.ExecuteDataSet(dbCommand);
-            return dsNodeAmbOffset;
+            return db.ExecuteDataSet(dbCommand);
         }
         public DataTable GetNodeCurrentSetpoint()
         {
 
             Database db = DatabaseFactory.CreateDatabase();
             System.Data.Common.DbCommand dbCommand = db.GetStoredProcCommand("[usp_GetNodeCurrentSetPoint]");
-            DataSet dsNodeAmbOffset = null;
-            dsNodeAmbOffset = db.ExecuteDataSet(dbCommand);
             // Assumes the procedure returns at least one result set; otherwise Tables[0] throws.
-            return dsNodeAmbOffset.Tables[0];
+            return db.ExecuteDataSet(dbCommand).Tables[0];
         }
 
         public DataTable GetNodeCurrentSetpointForAllNodes()
@@ -504,9 +488,7 @@ namespace DorraTia
 
             Database db = DatabaseFactory.CreateDatabase();
             System.Data.Common.DbCommand dbCommand = db.GetStoredProcCommand("[usp_GetGridviewdata]");
-            DataSet dsNodeAmbOffset = null;
-            dsNodeAmbOffset = db.ExecuteDataSet(dbCommand);
-            return dsNodeAmbOffset.Tables[0];
+            return db.ExecuteDataSet(dbCommand).Tables[0];
         }
         /// <summary>
         /// Treats only a positive row count as success. With SET NOCOUNT ON, or for a procedure
@@ -514,9 +496,9 @@ namespace DorraTia
         /// </summary>
         private bool executeNonQuery(Database db, System.Data.Common.DbCommand dbcommand)
         {
-            int pa = db.ExecuteNonQuery(dbcommand);
+            int rowsAffected = db.ExecuteNonQuery(dbcommand);
 
-            if (pa > 0)
+            if (rowsAffected > 0)
             {
                 return true;
             }
