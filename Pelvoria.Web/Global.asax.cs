@@ -43,7 +43,7 @@ namespace ASP
             get
             {
                 // Exposes the current request's profile as DefaultProfile.
-                return ((System.Web.Profile.DefaultProfile)(((object)(Context.Profile))));
+                return (System.Web.Profile.DefaultProfile)Context.Profile;
             }
         }
 

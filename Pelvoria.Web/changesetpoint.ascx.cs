@@ -33,19 +33,19 @@ using DorraTia;
                 int intGroupValue = 0;
                 if (Request.Form.Count > 0)
                 {
-                    HiddenField objHdnGroupName = (HiddenField)Parent.FindControl("hdnGroupName");
+                    HiddenField objHiddenField = (HiddenField)Parent.FindControl("hdnGroupName");
 
-                    lblGroupValue.Text = objHdnGroupName.Value;
+                    lblGroupValue.Text = objHiddenField.Value;
 
-                    objHdnGroupName = (HiddenField)Parent.FindControl("hdnGroupType");
+                    objHiddenField = (HiddenField)Parent.FindControl("hdnGroupType");
 
-                    string strGroupType = objHdnGroupName.Value;
+                    string strGroupType = objHiddenField.Value;
 
                     if (strGroupType == "GROUP")
                     {
-                        objHdnGroupName = (HiddenField)Parent.FindControl("hdnNodeDetail");
+                        objHiddenField = (HiddenField)Parent.FindControl("hdnNodeDetail");
 
-                        string strNodeType = objHdnGroupName.Value;
+                        string strNodeType = objHiddenField.Value;
 
                         //Selected option is Sub Group
                         if (strNodeType == "DB")
@@ -87,8 +87,8 @@ using DorraTia;
                         DB_ONLY_UPDN1_NumericUpDownExtender.Enabled = true;
                         DB_ONLY_UPDN2_NumericUpDownExtender.Enabled = true;
 
-                        objHdnGroupName = (HiddenField)Parent.FindControl("hdnNodeDetail");
-                        string strNodeType = objHdnGroupName.Value;
+                        objHiddenField = (HiddenField)Parent.FindControl("hdnNodeDetail");
+                        string strNodeType = objHiddenField.Value;
 
                         if (strNodeType == "DB")
                         {
@@ -103,13 +103,11 @@ using DorraTia;
                         if (objPELVORIA_DisplayMessage.ConfirmButtonID == "")
                         {
                             lblGroupName.Text = "Node Name";
-                            int intObjectID = intGroupValue;
-
                             string strSetPoint = "";
                             string strCurrentTemp = "";
                             string strSetPointDeltaValue = "";
                             //Get Setpoint,Current zone temperature from BCD and save value in text box for updation
-                            objBusinessLayer.GetNodeCurrentTemp(intObjectID, "", out strSetPoint, out strCurrentTemp, out strSetPointDeltaValue);
+                            objBusinessLayer.GetNodeCurrentTemp(intGroupValue, "", out strSetPoint, out strCurrentTemp, out strSetPointDeltaValue);
                             // A node without a reading has no value to convert: N/A is shown as it is.
                             if (Session["TempUnitF"].ToString() == "0" && strSetPointDeltaValue != "N/A")
                             {
@@ -124,8 +122,8 @@ using DorraTia;
                                     int intSetPointDeltaValue = (int)Math.Round(float.Parse(strSetPointDeltaValue) / 1.8);
                                     float fltCurrentSetPoint = float.Parse(lblSetPoint.Text);
 
-                                    CurrentCoolAbove_Label.Text = Math.Truncate((double)((2 * fltCurrentSetPoint + intSetPointDeltaValue + 1) / 2)).ToString();
-                                    CurrentHeatBelow_Label.Text = (Math.Truncate((double)((2 * fltCurrentSetPoint + intSetPointDeltaValue + 1) / 2)) - intSetPointDeltaValue).ToString();
+                                    CurrentCoolAbove_Label.Text = Math.Truncate((2 * fltCurrentSetPoint + intSetPointDeltaValue + 1) / 2).ToString();
+                                    CurrentHeatBelow_Label.Text = (Math.Truncate((2 * fltCurrentSetPoint + intSetPointDeltaValue + 1) / 2) - intSetPointDeltaValue).ToString();
 
                                     CurrentZone_Label.Text = Math.Round((fltCurrentTemp - 32.0) / 1.8, 2).ToString();
                                     DB_ONLY_COOL_ABOVE_TextBox.Text = CurrentCoolAbove_Label.Text;
@@ -151,8 +149,8 @@ using DorraTia;
                                     float DeltaSetPointValue = float.Parse(strSetPointDeltaValue);
                                     float fltCurrentSetPoint = float.Parse(strSetPoint);
 
-                                    CurrentCoolAbove_Label.Text = Math.Truncate((double)((2 * fltCurrentSetPoint + DeltaSetPointValue + 1) / 2)).ToString();
-                                    CurrentHeatBelow_Label.Text = Math.Truncate((double)((2 * fltCurrentSetPoint + DeltaSetPointValue + 1) / 2 - DeltaSetPointValue)).ToString();
+                                    CurrentCoolAbove_Label.Text = Math.Truncate((2 * fltCurrentSetPoint + DeltaSetPointValue + 1) / 2).ToString();
+                                    CurrentHeatBelow_Label.Text = Math.Truncate((2 * fltCurrentSetPoint + DeltaSetPointValue + 1) / 2 - DeltaSetPointValue).ToString();
                                     CurrentZone_Label.Text = strCurrentTemp;
                                     DB_ONLY_COOL_ABOVE_TextBox.Text = CurrentCoolAbove_Label.Text;
                                     DB_ONLY_HEAT_BELOW_TextBox.Text = CurrentHeatBelow_Label.Text;
@@ -164,14 +162,14 @@ using DorraTia;
 
                     }
 
-                    objHdnGroupName = (HiddenField)Parent.FindControl("hdnTreeViewChange");
-                    if (objHdnGroupName.Value == "YES")
+                    objHiddenField = (HiddenField)Parent.FindControl("hdnTreeViewChange");
+                    if (objHiddenField.Value == "YES")
                     {
                         objPELVORIA_DisplayMessage.Message = "";
                         objPELVORIA_DisplayMessage.Visible = false;
                     }
 
-                    objHdnGroupName.Value = "";
+                    objHiddenField.Value = "";
                     if (Session["TempUnitF"].ToString() == "0")
                     {
                         lblSetPointTemp0.Text = "Current Setpoint (°C)";
@@ -260,13 +258,13 @@ using DorraTia;
 
 
             //Get selected tree node value and node details(db/pelvoria)
-            HiddenField objHdnGroupName = (HiddenField)Parent.FindControl("hdnGroupType");
-            string strGroupType = objHdnGroupName.Value;
+            HiddenField objHiddenField = (HiddenField)Parent.FindControl("hdnGroupType");
+            string strGroupType = objHiddenField.Value;
             string strErrorDescription = "";
             //Get selected tree node id and node details(db/pelvoria)
 
-            objHdnGroupName = (HiddenField)Parent.FindControl("hdnGroupValue");
-            int intGroupValue = int.Parse(objHdnGroupName.Value);
+            objHiddenField = (HiddenField)Parent.FindControl("hdnGroupValue");
+            int intGroupValue = int.Parse(objHiddenField.Value);
 
             bool blnStatus = false;
 
@@ -292,8 +290,7 @@ using DorraTia;
 
 
 
-            bool isDelta = rbtnDeltaOption.Checked;
-            if (objBusinessLayer.ValidatePELVORIAToFixLimits(strSetPointTemp, out strErrorDescription, isDelta) == false)
+            if (objBusinessLayer.ValidatePELVORIAToFixLimits(strSetPointTemp, out strErrorDescription, rbtnDeltaOption.Checked) == false)
             {
                 objPELVORIA_DisplayMessage.Message = "Failed to update. " + strErrorDescription;
                 objPELVORIA_DisplayMessage.DisplayError();
@@ -378,13 +375,13 @@ using DorraTia;
 
 
             //Get selected tree node value and node details(db/pelvoria)
-            HiddenField objHdnGroupName = (HiddenField)Parent.FindControl("hdnGroupType");
+            HiddenField objHiddenField = (HiddenField)Parent.FindControl("hdnGroupType");
 
-            string strGroupType = objHdnGroupName.Value;
+            string strGroupType = objHiddenField.Value;
             string strErrorDescription = "";
             //Get selected tree node id and node details(db/pelvoria)
-            objHdnGroupName = (HiddenField)Parent.FindControl("hdnGroupValue");
-            int intGroupValue = int.Parse(objHdnGroupName.Value);
+            objHiddenField = (HiddenField)Parent.FindControl("hdnGroupValue");
+            int intGroupValue = int.Parse(objHiddenField.Value);
 
 
 
@@ -404,8 +401,8 @@ using DorraTia;
             //SetPointTemp calculation
             if (strGroupType == "GROUP")
             {
-                objHdnGroupName = (HiddenField)Parent.FindControl("hdnNodeDetail");
-                string strNodeType = objHdnGroupName.Value;
+                objHiddenField = (HiddenField)Parent.FindControl("hdnNodeDetail");
+                string strNodeType = objHiddenField.Value;
 
                 //Selected option is Sub Group
                 if (strNodeType == "DB")
@@ -429,8 +426,8 @@ using DorraTia;
                         objPELVORIA_DisplayMessage.Visible = true;
                         return;
                     }
-                    decimal deltaValueFarFinal = decimal.Parse(CoolAboveTemp) - decimal.Parse(HeatBelowTemp);
-                    tempDeltaValue = (int)Math.Truncate(deltaValueFarFinal);
+                    decimal decDeadbandSpan = decimal.Parse(CoolAboveTemp) - decimal.Parse(HeatBelowTemp);
+                    tempDeltaValue = (int)Math.Truncate(decDeadbandSpan);
                     if (Session["TempUnitF"].ToString() == "0")
                     {
                         tempDeltaValue = (int)Math.Round(tempDeltaValue * 1.8);
@@ -454,7 +451,7 @@ using DorraTia;
                         decCoolAbove = decimal.Parse(CoolAboveTemp);
                         decHeatBelow = decimal.Parse(HeatBelowTemp);
                         strSetPointTemp = ((int)(Math.Truncate(decCoolAbove + decHeatBelow) / 2)).ToString();
-                        strSetPointTemp = (((int)Math.Round(int.Parse(strSetPointTemp.ToString()) * 1.8)) + 32).ToString();
+                        strSetPointTemp = (((int)Math.Round(int.Parse(strSetPointTemp) * 1.8)) + 32).ToString();
                         //Set Cool/Heat Above Below Values
                         if (objBusinessLayer.ValidateDBSetpointToLimits(intGroupValue, 0, int.Parse(DB_ONLY_HEAT_BELOW_TextBox.Text), int.Parse(DB_ONLY_COOL_ABOVE_TextBox.Text), out intHeatBelowValue, out intCoolAboveValue, out strErrorDescription) == true)
                         {
@@ -542,8 +539,8 @@ using DorraTia;
             }
             else
             {            
-                objHdnGroupName = (HiddenField)Parent.FindControl("hdnNodeDetail");
-                string strNodeType = objHdnGroupName.Value;
+                objHiddenField = (HiddenField)Parent.FindControl("hdnNodeDetail");
+                string strNodeType = objHiddenField.Value;
                 if (strNodeType == "DB")
                 {
                     CoolAboveTemp = DB_ONLY_COOL_ABOVE_TextBox.Text;
@@ -565,8 +562,7 @@ using DorraTia;
                         return;
                     }
 
-                    double dblDeltaValue = (Convert.ToInt16(CoolAboveTemp) - Convert.ToInt16(HeatBelowTemp));
-                    tempDeltaValue = (int)Math.Truncate(dblDeltaValue);
+                    tempDeltaValue = Convert.ToInt16(CoolAboveTemp) - Convert.ToInt16(HeatBelowTemp);
                     if (Session["TempUnitF"].ToString() == "0")
                     {
                         tempDeltaValue = (int)Math.Round(tempDeltaValue * 1.8);
@@ -580,7 +576,7 @@ using DorraTia;
                         decCoolAbove = decimal.Parse(CoolAboveTemp);
                         decHeatBelow = decimal.Parse(HeatBelowTemp);
                         strSetPointTemp = ((int)(Math.Truncate(decCoolAbove + decHeatBelow) / 2)).ToString();
-                        strSetPointTemp = (((int)Math.Round(int.Parse(strSetPointTemp.ToString()) * 1.8)) + 32).ToString();
+                        strSetPointTemp = (((int)Math.Round(int.Parse(strSetPointTemp) * 1.8)) + 32).ToString();
 
                         if (objBusinessLayer.ValidateDBSetpointToLimits(-1, intGroupValue, int.Parse(DB_ONLY_HEAT_BELOW_TextBox.Text), int.Parse(DB_ONLY_COOL_ABOVE_TextBox.Text), out intHeatBelowValue, out intCoolAboveValue, out strErrorDescription) == true)
                         {
@@ -684,12 +680,12 @@ using DorraTia;
 
 
             //Get selected tree node value and node details(db/pelvoria)
-            HiddenField objHdnGroupName = (HiddenField)Parent.FindControl("hdnGroupType");
-            string strGroupType = objHdnGroupName.Value;
+            HiddenField objHiddenField = (HiddenField)Parent.FindControl("hdnGroupType");
+            string strGroupType = objHiddenField.Value;
             string strErrorDescription = "";
             //Get selected tree node id and node details(db/pelvoria)
-            objHdnGroupName = (HiddenField)Parent.FindControl("hdnGroupValue");
-            int intGroupValue = int.Parse(objHdnGroupName.Value);
+            objHiddenField = (HiddenField)Parent.FindControl("hdnGroupValue");
+            int intGroupValue = int.Parse(objHiddenField.Value);
 
 
             bool blnStatus = false;
@@ -704,15 +700,15 @@ using DorraTia;
             //SetPointTemp calculation
             if (strGroupType == "GROUP")
             {
-                objHdnGroupName = (HiddenField)Parent.FindControl("hdnNodeDetail");
-                string strNodeType = objHdnGroupName.Value;
+                objHiddenField = (HiddenField)Parent.FindControl("hdnNodeDetail");
+                string strNodeType = objHiddenField.Value;
 
                 //Selected option is Sub Group
                 if (strNodeType == "HYBRID")
                 {
 
-                    DBComponent objGroupDetails = new DBComponent();
-                    objGroupDetails.GetNodeGroupDetails(intGroupValue);
+                    DBComponent objDBComponent = new DBComponent();
+                    objDBComponent.GetNodeGroupDetails(intGroupValue);
 
 
                     CoolAboveTemp = PELVORIA_DB_GROUP_Cool_Above_TextBox.Text;
@@ -839,10 +835,10 @@ using DorraTia;
     private void UpdateUI(string NodeType, string GroupType)
     {
 
-        HiddenField objHdnGroupName = (HiddenField)Parent.FindControl("hdnGroupName");
+        HiddenField objHiddenField = (HiddenField)Parent.FindControl("hdnGroupName");
 
 
-        string strDisplayName = objHdnGroupName.Value;
+        string strDisplayName = objHiddenField.Value;
 
         if (GroupType != "")
         {
@@ -964,45 +960,45 @@ using DorraTia;
 
     private void UpdateChangeSetPoint()
     {
-        HiddenField objHdnGroupName = (HiddenField)Parent.FindControl("hdnGroupType");
+        HiddenField objHiddenField = (HiddenField)Parent.FindControl("hdnGroupType");
 
-        string strGroupType = objHdnGroupName.Value;
+        string strGroupType = objHiddenField.Value;
         //Get selected tree node id and node details(db/pelvoria)
-        objHdnGroupName = (HiddenField)Parent.FindControl("hdnGroupValue");
-        int intGroupValue = int.Parse(objHdnGroupName.Value);
+        objHiddenField = (HiddenField)Parent.FindControl("hdnGroupValue");
+        int intGroupValue = int.Parse(objHiddenField.Value);
         bool blnStatus = false;
         string strErrorDescription = "";
         string CoolAboveTemp = "";
         string HeatBelowTemp = "";
-        decimal deltaValueFarFinal = 0;
+        decimal decDeadbandSpan = 0;
         int tempDeltaValue = 0;
         string strSetPointTemp = "";
         string nodeDetail = string.Empty;
 
         try
         {
-            objHdnGroupName = (HiddenField)Parent.FindControl("hdnNodeDetail");
-            nodeDetail = objHdnGroupName.Value;
+            objHiddenField = (HiddenField)Parent.FindControl("hdnNodeDetail");
+            nodeDetail = objHiddenField.Value;
             if (nodeDetail == "DB")
             {
                 CoolAboveTemp = DB_ONLY_COOL_ABOVE_TextBox.Text;
                 HeatBelowTemp = DB_ONLY_HEAT_BELOW_TextBox.Text;
-                deltaValueFarFinal = decimal.Parse(CoolAboveTemp) - decimal.Parse(HeatBelowTemp);
-                tempDeltaValue = (int)Math.Truncate(deltaValueFarFinal);
+                decDeadbandSpan = decimal.Parse(CoolAboveTemp) - decimal.Parse(HeatBelowTemp);
+                tempDeltaValue = (int)Math.Truncate(decDeadbandSpan);
                 strSetPointTemp = "";
                 strSetPointTemp = ((int)(Math.Truncate(decimal.Parse(CoolAboveTemp) + decimal.Parse(HeatBelowTemp)) / 2)).ToString();
                 if (Session["TempUnitF"].ToString() == "0")
                 {
                     tempDeltaValue = (int)Math.Round(tempDeltaValue * 1.8);
                     strSetPointTemp = ((int)(Math.Truncate(decimal.Parse(CoolAboveTemp) + decimal.Parse(HeatBelowTemp)) / 2)).ToString();
-                    strSetPointTemp = (((int)Math.Round(int.Parse(strSetPointTemp.ToString()) * 1.8)) + 32).ToString();
+                    strSetPointTemp = (((int)Math.Round(int.Parse(strSetPointTemp) * 1.8)) + 32).ToString();
                 }
             }
 
             if (strGroupType == "GROUP")
             {
-                objHdnGroupName = (HiddenField)Parent.FindControl("hdnNodeDetail");
-                nodeDetail = objHdnGroupName.Value;
+                objHiddenField = (HiddenField)Parent.FindControl("hdnNodeDetail");
+                nodeDetail = objHiddenField.Value;
                 //Selected option is Sub Group
                 if (nodeDetail == "DB")
                 {
@@ -1011,13 +1007,13 @@ using DorraTia;
                 }
                 else if (nodeDetail == "HYBRID")
                 {
-                        DBComponent objGroupDetails = new DBComponent();
-                        DataSet objGroupData = objGroupDetails.GetNodeGroupDetails(intGroupValue);          
+                        DBComponent objDBComponent = new DBComponent();
+                        DataSet objGroupData = objDBComponent.GetNodeGroupDetails(intGroupValue);          
 
                         CoolAboveTemp = PELVORIA_DB_GROUP_Cool_Above_TextBox.Text;
                         HeatBelowTemp = PELVORIA_DB_GROUP_Heat_Below_TextBox.Text;
-                        deltaValueFarFinal = (decimal)(short.Parse(CoolAboveTemp) - short.Parse(HeatBelowTemp));
-                        tempDeltaValue = (int)Math.Truncate(deltaValueFarFinal);
+                        decDeadbandSpan = short.Parse(CoolAboveTemp) - short.Parse(HeatBelowTemp);
+                        tempDeltaValue = (int)Math.Truncate(decDeadbandSpan);
                         strGroupType = "NODE";
                         bool blnFailed = false;
 
@@ -1040,7 +1036,7 @@ using DorraTia;
                                 {
                                     intNodeDeltaValue = (int)Math.Round(tempDeltaValue * 1.8);
                                     strSetPointTemp = ((int)(Math.Truncate(decimal.Parse(CoolAboveTemp) + decimal.Parse(HeatBelowTemp)) / 2)).ToString();
-                                    strSetPointTemp = (((int)Math.Round(int.Parse(strSetPointTemp.ToString()) * 1.8)) + 32).ToString();
+                                    strSetPointTemp = (((int)Math.Round(int.Parse(strSetPointTemp) * 1.8)) + 32).ToString();
                                 }
                                 else
                                     strSetPointTemp = ((int)(Math.Truncate(decimal.Parse(CoolAboveTemp) + decimal.Parse(HeatBelowTemp)) / 2)).ToString();
@@ -1086,8 +1082,8 @@ using DorraTia;
             }
             else
             {
-                objHdnGroupName = (HiddenField)Parent.FindControl("hdnNodeDetail");
-                nodeDetail = objHdnGroupName.Value;
+                objHiddenField = (HiddenField)Parent.FindControl("hdnNodeDetail");
+                nodeDetail = objHiddenField.Value;
                 //Selected option is Sub Group
                 if (nodeDetail == "DB")
                 {
