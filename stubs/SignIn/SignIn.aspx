@@ -1,4 +1,4 @@
-<%-- Stand-in for the PELVORIA sign-in, which the first commit does not hold: it sets the session's
+<%-- Stand-in for the PELVORIA sign-in, which this repository does not hold: it sets the session's
      UserID, UserName and SecurityLevel ("9" admin, "2" operator) from what is typed, with no
      password check. Pelvoria.Web/site.sh copies it into the site root. --%>
 <%@ Page Language="C#" %>

@@ -1,5 +1,5 @@
-// DorraTia jobs D1-D7 through BCDCommandBuilder as the BCD service calls it, reading back the
-// commands it queues in PELVORIA_BwdChannelData.
+// BCDCommandBuilder as the BCD service calls it (setpoints, limits, keypad lock, offset, occupancy,
+// time sync, routing lookup), reading back the commands it queues in PELVORIA_BwdChannelData.
 using System;
 using System.Data;
 using System.Linq;

@@ -1,5 +1,6 @@
-// DorraTia jobs D8-D14 through DBComponent (and BCDCommandBuilder where the service goes through
-// it), reading back the rows the calls queue or change.
+// DBComponent (and BCDCommandBuilder where the service goes through it): pending commands, the hub
+// queue, forward data, setpoint requests, ToD and profiles, resends and lookups, reading back the
+// rows the calls queue or change.
 using System;
 using System.Data;
 using System.Linq;

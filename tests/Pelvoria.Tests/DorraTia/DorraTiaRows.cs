@@ -1,4 +1,4 @@
-// Test helper: the rows DorraTia's jobs need, written through SqlClient with parameters on the
+// Test helper: the rows DorraTia's tests need, written through SqlClient with parameters on the
 // connection PELVORIA of App.config: one hub, one hybrid group of a deadband node (two hops, two
 // routes), a plain node (one hop, reading without setpoint, unoccupied) and a node without routing.
 using System.Configuration;
@@ -12,7 +12,7 @@ namespace Pelvoria.Tests.DorraTia
         public const int Hub = 7, Group = 1, DeadbandNode = 4097, PlainNode = 4098, UnroutedNode = 4099;
         private static readonly string Connection = ConfigurationManager.ConnectionStrings["PELVORIA"].ConnectionString;
 
-        /// <summary>Empties the tables the jobs use and writes the hub, the group and its nodes.</summary>
+        /// <summary>Empties the tables the tests use and writes the hub, the group and its nodes.</summary>
         public static void Reset()
         {
             foreach (string table in new[] { "BwdChannelData", "FwdChannelData", "FwdChannelDataHistory", "FwdChannelRawData",

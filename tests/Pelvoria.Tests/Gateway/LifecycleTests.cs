@@ -1,5 +1,5 @@
-// G5 restart flag, G7 removal of devices whose node is gone, G8 save of the objects file, G9 the
-// stack's log messages in log4net.
+// The gateway's restart flag, removal of devices whose node is gone, save of the objects file, and
+// the stack's log messages in log4net.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// G2 poll of new readings and G6 the Adura lighting devices and their polling.
+// The gateway's poll of new readings, and the Adura lighting devices and their polling.
 using System;
 using System.Linq;
 using Xunit;

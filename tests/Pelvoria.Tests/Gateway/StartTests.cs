@@ -1,4 +1,4 @@
-// G1 start of the gateway: settings, network numbers, registration lines, devices from
+// Start of the gateway: settings, network numbers, registration lines, devices from
 // PELVORIA_Nodes and their first values from each node's newest reading.
 using System;
 using System.Linq;

@@ -1,4 +1,4 @@
-// G3 BACnet writes of setpoints and G4 of occupancy, turned into PELVORIA_NodeCurrentSetpoint rows.
+// BACnet writes of setpoints and of occupancy, turned into PELVORIA_NodeCurrentSetpoint rows.
 using System;
 using Xunit;
 using static Pelvoria.Tests.Gateway.GatewayHost;

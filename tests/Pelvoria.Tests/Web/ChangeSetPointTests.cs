@@ -1,4 +1,4 @@
-// Jobs W6-W10: the change-setpoint control on GroupInfo.aspx, played as a browser plays it (pick a
+// The change-setpoint control on GroupInfo.aspx, played as a browser plays it (pick a
 // tree node, type, click), checked by the commands queued in PELVORIA_BwdChannelData.
 using System;
 using System.Collections.Generic;

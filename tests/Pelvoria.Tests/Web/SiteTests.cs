@@ -1,5 +1,5 @@
-// Jobs W1-W4 of the PELVORIA site, driven over HTTP as a browser would (the site and the SQL Server
-// stand-in must be running; see README).
+// Session start, sign-in, error page and network report of the PELVORIA site, driven over HTTP as a
+// browser would (the site and the SQL Server stand-in must be running; see README).
 using System;
 using System.Text.RegularExpressions;
 using Microsoft.Win32;
